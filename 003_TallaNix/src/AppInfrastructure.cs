@@ -6,7 +6,6 @@ using QUANOVAN.Soldario.Util;
 using QUANOVAN.Soldario.Util.Events;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
-using Utils = QUANOVAN.Soldario.Util.Fns.Fns;
 using TallaNix.Data;
 using TallaNix.UI;
 using TallaNix.UI.ConditionGrid;

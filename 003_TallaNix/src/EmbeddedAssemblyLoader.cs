@@ -6,7 +6,6 @@ using System.IO.Compression;
 using System.Reflection;
 using System.Resources;
 using QUANOVAN.Soldario.Util;
-using Utils = QUANOVAN.Soldario.Util.Fns.Fns;
 
 namespace TallaNix {
     public class EmbeddedAssemblyLoader {

@@ -9,5 +9,6 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
         TS = 1,
         TIT = 2,
         TII = 3,
+        Any = 4,
     }
 }

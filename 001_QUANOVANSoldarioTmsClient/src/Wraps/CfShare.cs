@@ -231,7 +231,7 @@ namespace QUANOVAN.Soldario.TmsClient.Wraps {
 
     public static bool TryDecompress(byte[] inArr, out byte[] outArr, int originalSize = -1) {
       // Without a size, output is capped at 65536 bytes.
-      return TryDecompress(inArr, out outArr, originalSize, 65536);
+      return TryDecompress(inArr, out outArr, originalSize, Math.Max(originalSize, 65536));
     }
 
     public static bool TryDecompress(byte[] inArr, out byte[] outArr, int originalSize, int buffSize) {

@@ -1,5 +1,4 @@
 using QUANOVAN.Soldario.TmsClient.HiLevel;
-using Utils = TallaNix.Forms.Utils;
 
 namespace TallaNix.Data
 {
@@ -17,7 +16,7 @@ namespace TallaNix.Data
 			{
 				if (UseTt())
 				{
-					if (TagId.TagType != TagType.Tt)
+					if (TagId.TagType != TagType.TIT)
 					{
 						TagId = FullTagId.Null;
 						return;
@@ -25,7 +24,7 @@ namespace TallaNix.Data
 				}
 				else
 				{
-					if (TagId.TagType != TagType.Ts)
+					if (TagId.TagType != TagType.TS)
 					{
 						TagId = FullTagId.Null;
 						return;
@@ -125,24 +124,24 @@ namespace TallaNix.Data
 						case TagType.Any:
 							return;
 
-						case TagType.Tt:
+						case TagType.TIT:
 							if (!UseTt())
 							{
 								return;
 							}
 							break;
 
-						case TagType.Ts:
+						case TagType.TS:
 							if (!UseTs())
 							{
 								return;
 							}
 							break;
 
-						case TagType.Null:
+						case TagType.Undefined:
 							value.TagType = UseTt() 
-								? TagType.Tt
-								: TagType.Ts;
+								? TagType.TIT
+								: TagType.TS;
 							break;
 					}
 				}
@@ -168,8 +167,8 @@ namespace TallaNix.Data
 
 				FullTagId tagId;
 				FullTagId.TryParse(UseTt()
-					? TagType.Tt
-					: TagType.Ts,
+					? TagType.TIT
+					: TagType.TS,
 					value,
 					out tagId);
 				TagId = tagId;
@@ -202,7 +201,7 @@ namespace TallaNix.Data
 			switch (_operationType)
 			{
 				case ConditionOperationType.TtLess:
-				case ConditionOperationType.TtGreater:
+				case ConditionOperationType.TtMore:
 					return true;
 			}
 

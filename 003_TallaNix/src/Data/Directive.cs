@@ -1,9 +1,7 @@
 using System.Globalization;
-using DevExpress.Utils.Serializing;
 using QUANOVAN.Soldario.TmsClient.HiLevel;
 using QUANOVAN.Soldario.Util.ComponentModel;
 using QUANOVAN.Soldario.Util.Xml;
-using Utils = TallaNix.Forms.Utils;
 
 namespace TallaNix.Data
 {
@@ -36,14 +34,14 @@ namespace TallaNix.Data
 			{
 				if (UseTt())
 				{
-					if (TagId.TagType != TagType.Tt)
+					if (TagId.TagType != TagType.TIT)
 					{
 						TagId = FullTagId.Null;
 					}
 				}
 				else
 				{
-					if (TagId.TagType != TagType.Ts)
+					if (TagId.TagType != TagType.TS)
 					{
 						TagId = FullTagId.Null;
 					}
@@ -190,14 +188,14 @@ namespace TallaNix.Data
 						case TagType.Any:
 							return;
 							
-						case TagType.Tt:
+						case TagType.TIT:
 							if (!UseTt())
 							{
 								return;
 							}
 							break;
 
-						case TagType.Ts:
+						case TagType.TS:
 							if (!UseTs())
 							{
 								return;
@@ -205,10 +203,10 @@ namespace TallaNix.Data
 							break;
 
 						// A tag parsed without a type takes the kind the current directive needs.
-						case TagType.Null:
+						case TagType.Undefined:
 							value.TagType = UseTt() 
-								? TagType.Tt
-								: TagType.Ts;
+								? TagType.TIT
+								: TagType.TS;
 							break;
 					}
 				}
@@ -237,8 +235,8 @@ namespace TallaNix.Data
 				FullTagId tagId;
 				FullTagId.TryParse(
 					UseTt()
-						? TagType.Tt
-						: TagType.Ts,
+						? TagType.TIT
+						: TagType.TS,
 					value,
 					out tagId
 				);

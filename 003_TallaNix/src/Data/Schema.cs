@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using QUANOVAN.Soldario.TmsClient.HiLevel;
 using QUANOVAN.Soldario.Util.ComponentModel;
-using Utils = TallaNix.Forms.Utils;
 
 namespace TallaNix.Data
 {
@@ -32,7 +31,7 @@ namespace TallaNix.Data
 			if (!TagId.IsEmpty())
 			{
 				// A schema only ever watches a Ts tag; any other kind is cleared.
-				if (TagId.TagType != TagType.Ts)
+				if (TagId.TagType != TagType.TS)
 				{
 					TagId = FullTagId.Null;
 				}
@@ -156,14 +155,14 @@ namespace TallaNix.Data
 						case TagType.Any:
 							return;
 
-						case TagType.Ts:
+						case TagType.TS:
 							break;
 
-						case TagType.Tt:
+						case TagType.TIT:
 							return;
 
-						case TagType.Null:
-							value.TagType = TagType.Ts;
+						case TagType.Undefined:
+							value.TagType = TagType.TS;
 							break;
 
 						default:
@@ -191,7 +190,7 @@ namespace TallaNix.Data
 				}
 
 				FullTagId tagId;
-				FullTagId.TryParse(TagType.Ts, value, out tagId);
+				FullTagId.TryParse(TagType.TS, value, out tagId);
 				TagId = tagId;
 			}
 		}

@@ -13,10 +13,9 @@ using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using QUANOVAN.Soldario.Util.Xml;
-using FilterCondition = DevExpress.XtraGrid.Columns.FilterCondition;
 
 namespace TallaNix.Forms {
-	public class GridMenuForm : XtraForm {
+	public partial class GridMenuForm : XtraForm {
 
 		private GridView _gridView;
 		private PropDescrGridColumnHelper _columnHelper;

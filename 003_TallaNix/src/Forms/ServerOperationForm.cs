@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.DXErrorProvider;
 using QUANOVAN.Soldario.TmsClient.Misc;
 using QUANOVAN.Soldario.TmsClient.Wraps;
 using QUANOVAN.Soldario.Util;

@@ -1,6 +1,5 @@
 using System;
 using QUANOVAN.Soldario.TmsClient.HiLevel;
-using QUANOVAN.Soldario.TmsClient.Serialization;
 
 namespace TallaNix.UI.ConditionGrid
 {
@@ -27,7 +26,7 @@ namespace TallaNix.UI.ConditionGrid
 			if (string.IsNullOrEmpty(str))
 				return null;
 			FullTagId fullTagId;
-			if (!FullTagId.TryParse(TagType.T, str, out fullTagId, false))
+			if (!FullTagId.TryParse(TagType.TIT, str, out fullTagId, false))
 				return null;
 			// The three parts of the tag id are joined with single spaces.
 			return string.Format("{0} {1} {2}", fullTagId.Part1, fullTagId.Part2, fullTagId.Part3);

@@ -19,7 +19,6 @@ using Action = System.Action;
 using BandedGridHitInfo = DevExpress.XtraGrid.Views.BandedGrid.ViewInfo.BandedGridHitInfo;
 using BandedGridView = DevExpress.XtraGrid.Views.BandedGrid.BandedGridView;
 using CustomDrawEventArgs = DevExpress.XtraGrid.Views.Base.RowCellCustomDrawEventArgs;
-using FocusedRowChangedEventArgs = DevExpress.XtraGrid.Views.Base.FocusedRowChangedEventArgs;
 using GridColumn = DevExpress.XtraGrid.Columns.GridColumn;
 using GridHitInfo = DevExpress.XtraGrid.Views.Grid.ViewInfo.GridHitInfo;
 using GridView = DevExpress.XtraGrid.Views.Grid.GridView;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using QUANOVAN.Soldario.Util.WinForms;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.Data;
 using DevExpress.XtraVerticalGrid;

@@ -1,0 +1,113 @@
+using System;
+using System.Xml;
+using QUANOVAN.Soldario.Util.Xml;
+using Xunit;
+using static TallaNix.Tests.UtilConvertTests;
+
+namespace TallaNix.Tests;
+
+public class UtilXmlTests
+{
+    static XmlElement Root(string xml)
+    {
+        var doc = new XmlDocument();
+        doc.LoadXml(xml);
+        return doc.DocumentElement;
+    }
+
+    [Fact]
+    public void TryParseConvertsByTypeAndLetsConversionErrorsThrow()
+    {
+        Assert.False(XmlFns.TryParse("", out int _));
+        Assert.True(XmlFns.TryParse("1", out Mode m) && m == Mode.On);
+        Assert.False(XmlFns.TryParse("42", out m));
+        Assert.True(XmlFns.TryParse("yes", out bool b) && !b);
+        Assert.True(XmlFns.TryParse("abc", out int i) && i == 0);
+        Assert.Throws<OverflowException>(() => XmlFns.TryParse("-1", out uint _));
+        Assert.Throws<FormatException>(() => XmlFns.TryParse("abc", out double _));
+        Assert.True(XmlFns.TryParse("2020-05-06", out DateTime dt) && dt == new DateTime(2020, 5, 6));
+        Assert.ThrowsAny<Exception>(() => XmlFns.TryParse("not-a-guid", out Guid _));
+    }
+
+    [Fact]
+    public void ChangeTypeUsesDefaultOnlyForNullOrRejectedText()
+    {
+        Assert.Equal(Mode.On, XmlFns.Parse("42", Mode.On));
+        Assert.Equal(9, XmlFns.ChangeType<int>(null, 9));
+        Assert.Equal(9, XmlFns.ChangeType("", 9));
+        Assert.Equal(12, XmlFns.ChangeType("12", 0));
+        Assert.Equal(12, XmlFns.ChangeType(12L, 0));
+        Assert.Throws<InvalidCastException>(() => XmlFns.ChangeType(new object(), typeof(int), 0));
+        Assert.True(XmlFns.TryChangeType(7, out string s) && s == "7");
+    }
+
+    [Fact]
+    public void NumberParsersInvariantOnlyVersusCurrentCultureRetry()
+    {
+        InCulture("ru-RU", () =>
+        {
+            Assert.True(XmlFns.TryParse("1,5", out double x) && x == 1.5);
+            Assert.Throws<FormatException>(() => XmlFns.ParseDouble("1,5"));
+            Assert.Equal(1.5, XmlFns.ToDouble("1,5", 0));
+            Assert.Null(XmlFns.ParseNullableSingle("1,5"));
+            Assert.Equal(1.5f, XmlFns.ParseNullableSingleEx("1,5"));
+        });
+        Assert.Equal(2, XmlFns.ToDouble("abc", 2));
+        Assert.Equal(0m, XmlFns.ParseDecimalEx(""));
+        Assert.Equal(0f, XmlFns.ParseNullableSingle(""));
+        Assert.Equal(3, XmlFns.ToInt("1.0", 3));
+        Assert.True(XmlFns.DigitToBool("-1", false));
+        Assert.True(XmlFns.DigitToBool("true", true));
+        var when = new DateTime(2021, 12, 31, 23, 59, 58, 750);
+        Assert.Equal(when.AddMilliseconds(-750), XmlFns.ParseDateTime(XmlFns.FormatDateTillSecond(when)));
+    }
+
+    [Fact]
+    public void AttributesReadWithDefaultsAndWriteOverwritesButAddKeeps()
+    {
+        var r = Root("<r a=\"1\" e=\"\" />");
+        var doc = r.OwnerDocument;
+        Assert.Equal("d", XmlFns.ReadAttribute(r, "none", "d", false));
+        Assert.False(XmlFns.TryReadAttribute(r, "e", out string s, true));
+        Assert.True(XmlFns.TryReadAttribute(r, "e", out s, false) && s == "");
+        Assert.Null(XmlFns.ReadAttribute(null, "a"));
+        Assert.Equal(1, XmlFns.ReadAttribute<int>(r, "a"));
+        Assert.Equal(5, XmlFns.ReadAttribute(r, "e", 5));
+        Assert.Equal(5, XmlFns.ReadAttribute(r, "none", 5));
+        XmlFns.AddAttributeToNode(doc, r, "a", "2");
+        XmlFns.WriteAttribute(doc, r, "e", "w");
+        XmlFns.WriteAttribute(doc, r, "n", 3);
+        XmlFns.WriteAttribute(doc, null, "a", "ignored");
+        XmlFns.SetAttributeIfAny(r, "a", "");
+        Assert.Equal("<r a=\"1\" e=\"w\" n=\"3\" />", r.OuterXml);
+    }
+
+    [Fact]
+    public void ElementsAndValuesAddAppendsWriteReusesActiveFlagGates()
+    {
+        var root = Root("<root><z active=\"2\" value=\"x\">7</z><w active=\"0\" value=\"y\">8</w></root>");
+        var doc = root.OwnerDocument;
+        XmlNode z = root.FirstChild, w = z.NextSibling;
+        Assert.Equal("x", XmlFns.GetActiveAttributeValue(z, "value"));
+        Assert.Null(XmlFns.GetActiveAttributeValue(w, "value"));
+        Assert.True(XmlFns.TryGetActiveElementValue(z, out int i) && i == 7);
+        Assert.False(XmlFns.TryGetActiveElementValue(w, out i));
+        root.RemoveAll();
+        XmlFns.AddElement(doc, root, "e", 1);
+        XmlFns.AddElement(doc, root, "e", 2);
+        XmlFns.WriteElement(doc, root, "w", 1);
+        XmlFns.WriteElement(doc, root, "w", 2);
+        XmlFns.AddValue(doc, root, "v", 1);
+        XmlFns.AddValue(doc, root, "v", 2);
+        XmlFns.WriteValue(doc, root, "x", 1);
+        XmlFns.WriteValue(doc, root, "x", 2);
+        XmlFns.AddValueAndFlag(doc, root, "p", 3, false);
+        root.AppendChild(doc.CreateElement("bare"));
+        Assert.Equal("<root><e>1</e><e>2</e><w>2</w><v value=\"1\" /><v value=\"2\" /><x value=\"2\" />"
+                     + "<p active=\"0\" value=\"3\" /><bare /></root>", root.OuterXml);
+        Assert.True(XmlFns.ReadValueAndFlag(doc, root, "p", out XmlNode node, out int p, out bool on) && p == 3 && !on);
+        Assert.True(XmlFns.ReadValue(doc, root, "bare", out node, out string bare) && bare == null);
+        Assert.False(XmlFns.ReadValue(doc, root, "bare", out node, out int _));
+        Assert.Equal(4, XmlFns.ReadElement(root.LastChild, 4));
+    }
+}
