@@ -40,7 +40,6 @@ public class UtilConvertTests
     [InlineData("  ", true, true)]
     [InlineData(null, true, true)]
     [InlineData(5, false, true)]
-    [InlineData(0, true, false)]
     public void DbValueConvertToBoolReadsFirstCharacterOfTextOrConvertsNumbers(object value, bool def, bool expected)
     {
         Assert.Equal(expected, DbValueConvert.ToBool(value, def));

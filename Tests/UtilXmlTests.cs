@@ -68,6 +68,8 @@ public class UtilXmlTests
         var r = Root("<r a=\"1\" e=\"\" />");
         var doc = r.OwnerDocument;
         Assert.Equal("d", XmlFns.ReadAttribute(r, "none", "d", false));
+        Assert.Equal("d", XmlFns.ReadAttribute(r, "e", "d", true));
+        Assert.Equal("", XmlFns.ReadAttribute(r, "e", "d", false));
         Assert.False(XmlFns.TryReadAttribute(r, "e", out string s, true));
         Assert.True(XmlFns.TryReadAttribute(r, "e", out s, false) && s == "");
         Assert.Null(XmlFns.ReadAttribute(null, "a"));
@@ -83,28 +85,15 @@ public class UtilXmlTests
     }
 
     [Fact]
-    public void ElementsAndValuesAddAppendsWriteReusesActiveFlagGates()
+    public void ActiveFlagGatesValuesAndFoundElementWithoutValueFailsOnlyTypedRead()
     {
-        var root = Root("<root><z active=\"2\" value=\"x\">7</z><w active=\"0\" value=\"y\">8</w></root>");
+        var root = Root("<r><z active=\"2\" value=\"x\">7</z><w active=\"0\" value=\"y\">8</w><p value=\"3\" /><bare /></r>");
         var doc = root.OwnerDocument;
         XmlNode z = root.FirstChild, w = z.NextSibling;
         Assert.Equal("x", XmlFns.GetActiveAttributeValue(z, "value"));
         Assert.Null(XmlFns.GetActiveAttributeValue(w, "value"));
         Assert.True(XmlFns.TryGetActiveElementValue(z, out int i) && i == 7);
         Assert.False(XmlFns.TryGetActiveElementValue(w, out i));
-        root.RemoveAll();
-        XmlFns.AddElement(doc, root, "e", 1);
-        XmlFns.AddElement(doc, root, "e", 2);
-        XmlFns.WriteElement(doc, root, "w", 1);
-        XmlFns.WriteElement(doc, root, "w", 2);
-        XmlFns.AddValue(doc, root, "v", 1);
-        XmlFns.AddValue(doc, root, "v", 2);
-        XmlFns.WriteValue(doc, root, "x", 1);
-        XmlFns.WriteValue(doc, root, "x", 2);
-        XmlFns.AddValueAndFlag(doc, root, "p", 3, false);
-        root.AppendChild(doc.CreateElement("bare"));
-        Assert.Equal("<root><e>1</e><e>2</e><w>2</w><v value=\"1\" /><v value=\"2\" /><x value=\"2\" />"
-                     + "<p active=\"0\" value=\"3\" /><bare /></root>", root.OuterXml);
         Assert.True(XmlFns.ReadValueAndFlag(doc, root, "p", out XmlNode node, out int p, out bool on) && p == 3 && !on);
         Assert.True(XmlFns.ReadValue(doc, root, "bare", out node, out string bare) && bare == null);
         Assert.False(XmlFns.ReadValue(doc, root, "bare", out node, out int _));

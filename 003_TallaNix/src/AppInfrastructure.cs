@@ -282,8 +282,8 @@ namespace TallaNix {
         }
 
         /// <summary>
-        /// Save order is: serialize, then upload, then clear the dirty flags. If the upload throws,
-        /// the model and each schema stay marked as modified.
+        /// Save order is: serialize, then upload, then clear the dirty flags. If the upload throws or
+        /// is cancelled, the model and each schema stay marked as modified.
         /// </summary>
         public void SaveModelAndSendToServer() {
             if (_serverModel == null) return;
@@ -291,7 +291,7 @@ namespace TallaNix {
             try {
                 InModelLoading = true;
                 _serverModel.Serialize(filePath);
-                ServerOperationForm.Upload();
+                if (!ServerOperationForm.Upload()) return;
                 IsModified = false;
                 // Per-schema flags are cleared only after a successful upload.
                 foreach (var schema in _serverModel.SchemaCollection) {

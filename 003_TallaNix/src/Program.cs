@@ -16,6 +16,8 @@ namespace TallaNix {
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // An error of a command, such as a failed connection, is shown and the program goes on.
+            Application.ThreadException += (sender, args) => XtraMessageBox.Show(ExceptionFns.ParseException(args.Exception, false));
             try {
                 using (var infrastructure = new AppInfrastructure()) {
                     infrastructure.Initialize();

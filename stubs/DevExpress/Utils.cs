@@ -116,7 +116,7 @@ namespace DevExpress.Utils.Menu
                 menuItem.Click += (s, e) => ItemClicked(dxItem);
                 strip.Items.Add(menuItem);
             }
-            strip.Closed += (s, e) => owner.BeginInvoke((Action)strip.Dispose);
+            strip.Closed += (s, e) => { if (owner.IsHandleCreated) owner.BeginInvoke((Action)strip.Dispose); };
             strip.Show(owner, location);
         }
     }

@@ -143,9 +143,9 @@ namespace QUANOVAN.Soldario.Util.Xml
         public static string ReadAttribute(XmlNode node, string attributeName, string defValue, bool isEmptyAsDefault)
         {
             string value;
-            // isEmptyAsDefault is passed on inverted as the empty ban: with true, an attribute set
-            // to "" returns defValue; with false, it returns "".
-            if (TryReadAttribute(node, attributeName, out value, !isEmptyAsDefault)) return value;
+            // isEmptyAsDefault is the empty ban: with true, an attribute set to "" returns
+            // defValue; with false, it returns "".
+            if (TryReadAttribute(node, attributeName, out value, isEmptyAsDefault)) return value;
             return defValue;
         }
 

@@ -98,7 +98,7 @@ namespace TallaNix.Data
 						var directive = new Directive
 						{
 							DirectiveType = XmlFns.ReadAttribute(directiveNode, "type", DirectiveType.SwitchOn),
-							TextValue = XmlFns.ReadAttribute(directiveNode, "value"),
+							TextValue = XmlFns.ReadAttribute(directiveNode, "value", null, true),
 							TagId = ReadTagId(directiveNode),
 							DelayInMs = XmlFns.ReadAttribute(directiveNode, "delay", 0),
 						};

@@ -109,7 +109,7 @@ namespace TallaNix.Forms {
 		}
 
 		private void toListButton_Click( object sender, EventArgs e ) {
-			_step = 1.0m;
+			_step = 1m;
 			var firstValue = this.firstTextEdit.EditValue;
 			decimal prePart;
 			string incrementPrefix;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
-using QUANOVAN.Soldario.Util;
 using TallaNix.UI;
 
 namespace TallaNix.Forms
@@ -91,24 +90,9 @@ namespace TallaNix.Forms
 
 		#region Commands
 
-		/// <summary>
-		/// An error of a command is shown to the user; the model stays as the command left it.
-		/// </summary>
-		private void Execute(Action action)
-		{
-			try
-			{
-				action();
-			}
-			catch (Exception ex)
-			{
-				XtraMessageBox.Show(this, ExceptionFns.ParseException(ex, false), Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
-			}
-		}
-
 		private void loadFromServerItem_ItemClick(object sender, ItemClickEventArgs e)
 		{
-			Execute(_infr.LoadFromServer);
+			_infr.LoadFromServer();
 		}
 
 		private void openFileItem_ItemClick(object sender, ItemClickEventArgs e)
@@ -116,7 +100,7 @@ namespace TallaNix.Forms
 			using (var dlg = new OpenFileDialog { Filter = "Конфигурация (*.txt;*.cfg;*.xml)|*.txt;*.cfg;*.xml|Все файлы|*.*" })
 			{
 				if (dlg.ShowDialog(this) != DialogResult.OK) return;
-				Execute(() => _infr.LoadFromFile(dlg.FileName));
+				_infr.LoadFromFile(dlg.FileName);
 			}
 		}
 
@@ -125,13 +109,13 @@ namespace TallaNix.Forms
 			using (var dlg = new SaveFileDialog { Filter = "Конфигурация (*.txt)|*.txt|Все файлы|*.*" })
 			{
 				if (dlg.ShowDialog(this) != DialogResult.OK) return;
-				Execute(() => _infr.SaveModelAs(dlg.FileName));
+				_infr.SaveModelAs(dlg.FileName);
 			}
 		}
 
 		private void saveAndSendItem_ItemClick(object sender, ItemClickEventArgs e)
 		{
-			Execute(_infr.SaveModelAndSendToServer);
+			_infr.SaveModelAndSendToServer();
 		}
 
 		#endregion

@@ -116,6 +116,7 @@ namespace TallaNix.UI
 
 			barStaticItem1.Caption = caption;
 			barStaticItem1.ItemAppearance.Normal.Font = new Font("Tahoma", 7.8F, FontStyle.Bold);
+			barStaticItem1.ItemAppearance.Normal.Options.UseFont = true;
 
 			addBarLargeButtonItem.Caption = "Добавить";
 			addBarLargeButtonItem.ItemClick += (s, e) => _addItem();
