@@ -97,7 +97,7 @@ namespace TallaNix.Forms
 
 		private void openFileItem_ItemClick(object sender, ItemClickEventArgs e)
 		{
-			using (var dlg = new OpenFileDialog { Filter = "Конфигурация (*.txt;*.cfg;*.xml)|*.txt;*.cfg;*.xml|Все файлы|*.*" })
+			using (var dlg = new OpenFileDialog { CheckFileExists = false, Filter = "Конфигурация (*.txt;*.cfg;*.xml)|*.txt;*.cfg;*.xml|Все файлы|*.*" })
 			{
 				if (dlg.ShowDialog(this) != DialogResult.OK) return;
 				_infr.LoadFromFile(dlg.FileName);
