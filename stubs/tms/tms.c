@@ -712,17 +712,23 @@ EXPORT void *cfsInitApp(void) {
 /* No such host service here. */
 EXPORT void *cfsSAEO(void) { return NULL; }
 
-EXPORT int cfsFileGetPropreties(uint32_t h, const char *path, fprops_t *props, uint32_t *code, char *eb, uint32_t cb) {
+/* stat of a remote path; on failure the error is set and 0 returned. */
+static int stat_remote(uint32_t h, const char *path, struct stat *st, uint32_t *code, char *eb, uint32_t cb) {
   char full[PATH_MAX];
-  struct stat st;
   if (!remote_path(h, path, full)) {
     set_err(code, eb, cb, E_HANDLE, "bad handle or path");
     return 0;
   }
-  if (stat(full, &st) != 0) {
+  if (stat(full, st) != 0) {
     set_err(code, eb, cb, errno_code(errno), "%s: %s", path, strerror(errno));
     return 0;
   }
+  return 1;
+}
+
+EXPORT int cfsFileGetPropreties(uint32_t h, const char *path, fprops_t *props, uint32_t *code, char *eb, uint32_t cb) {
+  struct stat st;
+  if (!stat_remote(h, path, &st, code, eb, cb)) return 0;
   props->attributes = attributes(&st);
   props->size = (uint64_t)st.st_size;
   to_filetime(&st, &props->write_time);
@@ -731,16 +737,8 @@ EXPORT int cfsFileGetPropreties(uint32_t h, const char *path, fprops_t *props, u
 }
 
 EXPORT int cfsFileGetTime(uint32_t h, const char *path, filetime_t *ft, uint32_t *code, char *eb, uint32_t cb) {
-  char full[PATH_MAX];
   struct stat st;
-  if (!remote_path(h, path, full)) {
-    set_err(code, eb, cb, E_HANDLE, "bad handle or path");
-    return 0;
-  }
-  if (stat(full, &st) != 0) {
-    set_err(code, eb, cb, errno_code(errno), "%s: %s", path, strerror(errno));
-    return 0;
-  }
+  if (!stat_remote(h, path, &st, code, eb, cb)) return 0;
   to_filetime(&st, ft);
   set_err(code, eb, cb, 0, "");
   return 1;
