@@ -53,6 +53,7 @@ public class TagIdTests
         Assert.Equal("", FullTagId.Null.ToString());
         Assert.Equal("", F(TagType.TS, 1, 0, 3).ToString());
         Assert.Equal("", F(TagType.TS, 1, 2, 0).ToString());
+        Assert.Equal("", F(TagType.TS, -2, 1, 1).ToString());
         Assert.Equal("TS:-1:-1:-1", AsIs(FullTagId.Null));
         foreach (var kind in new[] { TagType.TS, TagType.TIT, TagType.TII })
             Assert.Equal(AsIs(F(kind, 0, 65535, 1)), AsIs(FullTagId.Parse(F(kind, 0, 65535, 1).ToString())));

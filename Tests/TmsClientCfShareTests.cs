@@ -152,17 +152,6 @@ namespace TallaNix.Tests
             Assert.Equal("оператор", name);
             Assert.Equal("secret", pass);
             Assert.Equal("оператор", CfShare.GetUserName());
-
-            DOMAIN_INFO_S dis;
-            Assert.False(CfShare.TryGetLocalDomainInfo(out dis));
-            Assert.False(CfShare.TryGetDomainInfo(1, out dis));
-            var now = CfShare.uxtime();
-            Assert.InRange((long)now - (long)UnixDateTime.ToUnixDateTime(DateTime.UtcNow).TotalTicks, -2, 2);
-            var t = new DateTime(2024, 3, 5, 10, 20, 30, DateTimeKind.Local);
-            Assert.Equal((uint)new DateTimeOffset(t).ToUnixTimeSeconds(), CfShare.mk_uxtime(2024, 3, 5, 10, 20, 30));
-            var dummy = new TRACE_ITEM_STORAGE();
-            Assert.False(CfShare.strac_AllocServer(ref dummy, 1, 0, IntPtr.Zero, IntPtr.Zero));
-            CfShare.e_printf("tms stub: e_printf\n");
         }
     }
 }

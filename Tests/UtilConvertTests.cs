@@ -78,6 +78,7 @@ public class UtilConvertTests
         Assert.Equal(new byte[] { 0xAB }, CommonUtils.Base16StringToBytes("ABC"));
         Assert.Null(CommonUtils.Base16StringToBytes("A"));
         Assert.Throws<FormatException>(() => CommonUtils.Base16StringToBytes("0A-F"));
+        Assert.Throws<FormatException>(() => CommonUtils.Base16StringToBytes("0a ff"));
         Assert.Equal(0xFE, CommonUtils.Base16StringToByte("fe"));
         Assert.Equal(0, CommonUtils.Base16StringToByte(""));
     }

@@ -99,4 +99,16 @@ public class UtilXmlTests
         Assert.False(XmlFns.ReadValue(doc, root, "bare", out node, out int _));
         Assert.Equal(4, XmlFns.ReadElement(root.LastChild, 4));
     }
+
+    [Fact]
+    public void ElementsAreFoundAndCreatedAmongTheParentsOwnChildren()
+    {
+        var root = Root("<r><A><Port>80</Port><field name=\"c\" /></A><B /></r>");
+        var doc = root.OwnerDocument;
+        XmlNode a = root.FirstChild, b = a.NextSibling;
+        Assert.False(XmlFns.ReadValueAndFlag(doc, b, "Port", out XmlNode _, out string _, out bool _));
+        XmlFns.WriteElement(doc, b, "Port", 9090);
+        XmlFns.CreateOrGetFieldNodeByName(doc, "c", b);
+        Assert.Equal("<A><Port>80</Port><field name=\"c\" /></A><B><Port>9090</Port><field name=\"c\" /></B>", root.InnerXml);
+    }
 }

@@ -54,7 +54,7 @@ namespace QUANOVAN.Soldario.Util {
 
             var arr = new List<byte>(256);
             for (var i = 0; i <= value.Length - 2; i += 2) {
-                var b = byte.Parse(value.Substring(i, 2), System.Globalization.NumberStyles.HexNumber);
+                var b = byte.Parse(value.Substring(i, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
                 arr.Add(b);
             }
 

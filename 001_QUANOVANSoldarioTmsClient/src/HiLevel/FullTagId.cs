@@ -266,7 +266,7 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
                 return s1;
             }
 
-            if (this.mPart1 == -1)
+            if (this.mPart1 < 0)
             {
                 return String.Empty;
             }

@@ -27,10 +27,8 @@ namespace QUANOVAN.Soldario.Util.Xml
 
         public static XmlNode FindElement(XmlDocument pDoc, XmlNode pParentNode, string pElementName)
         {
-            // The leading // makes the XPath search the whole document, not only below
-            // pParentNode, so the first element of this name anywhere in document order is
-            // returned; pDoc is not used.
-            return pParentNode.SelectSingleNode(string.Format("//{0}", pElementName));
+            // Only the children of pParentNode are searched; pDoc is not used.
+            return pParentNode.SelectSingleNode(pElementName);
         }
 
         public static XmlNode AddElement(XmlDocument pDoc, XmlNode pParentNode, string pValueName, string pValue)
@@ -54,9 +52,8 @@ namespace QUANOVAN.Soldario.Util.Xml
 
         public static XmlNode CreateOrGetElement(XmlDocument pDoc, XmlNode pParentNode, string pElementName)
         {
-            // Because of the leading //, an element of this name anywhere in the document is
-            // reused, and a new one is appended under pParentNode only when none exists at all.
-            XmlNode valueNode = pParentNode.SelectSingleNode(string.Format("//{0}", pElementName));
+            // A child of pParentNode with this name is reused, else a new one is appended there.
+            XmlNode valueNode = pParentNode.SelectSingleNode(pElementName);
             if (valueNode == null)
             {
                 valueNode = pDoc.CreateElement(pElementName);
@@ -336,8 +333,7 @@ namespace QUANOVAN.Soldario.Util.Xml
 
         public static XmlNode WriteValue(XmlDocument pDoc, XmlNode pParentNode, string pValueName, string pValue)
         {
-            // Reuses the first element of this name anywhere in the document and overwrites its
-            // value attribute.
+            // Reuses the child of pParentNode with this name and overwrites its value attribute.
             XmlNode valueNode = CreateOrGetElement(pDoc, pParentNode, pValueName);
             WriteAttribute(pDoc, valueNode, "value", pValue);
             return valueNode;
@@ -423,9 +419,8 @@ namespace QUANOVAN.Soldario.Util.Xml
 
         public static XmlNode CreateOrGetFieldNodeByName(XmlDocument xmlDoc, string columnName, XmlNode fieldRoot)
         {
-            // As in CreateOrGetElement, // searches the whole document, so a matching field
-            // outside fieldRoot is returned instead of a new one being created under it.
-            XmlNode node = fieldRoot.SelectSingleNode(string.Format("//field[@name = '{0}']", columnName));
+            // As in CreateOrGetElement, only the children of fieldRoot are searched.
+            XmlNode node = fieldRoot.SelectSingleNode(string.Format("field[@name = '{0}']", columnName));
             if (node == null)
             {
                 XmlElement element = xmlDoc.CreateElement("field");
