@@ -152,10 +152,11 @@ namespace TallaNix.Tests
                 Assert.Equal(new[] { "Не меньше нуля" }, errors);
                 Assert.Equal((5, 5), (strict.Value, value.Properties.Value));
 
-                // Cleared rows no longer follow the schema.
+                // Cleared rows no longer follow the schema; rows added afterwards are shown.
                 builder.Clear();
                 schema.IsDisabled = false;
                 Assert.Equal(true, disabled.Properties.Value);
+                Assert.Same(grid, builder.AddDynamicRow("Наименование", schema, "DisplayName").Grid);
             }
         }
     }

@@ -66,6 +66,15 @@ namespace TallaNix.Tests
             Assert.True(ran.WaitOne(3000));
             Assert.InRange(sw.ElapsedMilliseconds, 0, 190);
             Assert.Equal(2, runs);
+
+            // An action that throws once does not stop later orders.
+            var fail = true;
+            var failing = new LaggedExecutionManager(() => { if (fail) { fail = false; throw new InvalidOperationException(); } ran.Set(); });
+            failing.OrderExecution();
+            Assert.True(SpinWait.SpinUntil(() => !fail, 3000));
+            Thread.Sleep(100);
+            failing.OrderExecution();
+            Assert.True(ran.WaitOne(3000));
         }
 
         [Fact]

@@ -152,8 +152,11 @@ namespace TallaNix.Tests
             scripts.CurrItem = Infr.ServerModel.SchemaCollection[1].ScriptCollection[1];
             PumpUntil("0,1 | B/0,B/1 | 101 | B10,B11,B12", Shown);
 
-            // A schema without scripts leaves the script grids empty and their add buttons off.
+            // A schema without scripts leaves the script grids empty and their add buttons off;
+            // the script grid's refill empties the grids that follow it at once.
             schemas.CurrItem = Infr.ServerModel.SchemaCollection[2];
+            scripts.WriteUi();
+            Assert.Equal("0,1 |  |  | ", Shown());
             PumpUntil("0 |  |  | ", Shown);
             Assert.True(scripts.View.addBarLargeButtonItem.Enabled);
             Assert.False(Infr.ScriptConditionGridController.View.addBarLargeButtonItem.Enabled);
@@ -161,7 +164,7 @@ namespace TallaNix.Tests
         }
     }
 
-    /// <summary>Which tag kinds a schema, condition and directive take, and what a type change coerces.</summary>
+    /// <summary>Which tag kinds a schema, condition and directive take, and what a type change coerces; sizes scaled to the screen.</summary>
     [Collection("Program")]
     public class ProgramTagRuleTests : IDisposable
     {
@@ -169,6 +172,14 @@ namespace TallaNix.Tests
         public void Dispose() => _infr.Dispose();
 
         static FullTagId Tag(TagType kind, int point) => new FullTagId(kind, 1, 2, point);
+
+        [Fact]
+        public void SizesScaleWithTheScreenDpiAndStayAsTheyAreWhileItIsUnset()
+        {
+            Assert.Equal(100, _infr.ToScaledSize(100));
+            _infr.DpiX = 96;
+            Assert.Equal(80, _infr.ToScaledSize(100));
+        }
 
         [Fact]
         public void SchemaTakesOnlyStatusTags()

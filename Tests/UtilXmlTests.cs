@@ -16,17 +16,23 @@ public class UtilXmlTests
     }
 
     [Fact]
-    public void TryParseConvertsByTypeAndLetsConversionErrorsThrow()
+    public void TryParseConvertsByTypeAndRefusesTextThatDoesNotConvert()
     {
         Assert.False(XmlFns.TryParse("", out int _));
         Assert.True(XmlFns.TryParse("1", out Mode m) && m == Mode.On);
         Assert.False(XmlFns.TryParse("42", out m));
-        Assert.True(XmlFns.TryParse("yes", out bool b) && !b);
-        Assert.True(XmlFns.TryParse("abc", out int i) && i == 0);
-        Assert.Throws<OverflowException>(() => XmlFns.TryParse("-1", out uint _));
-        Assert.Throws<FormatException>(() => XmlFns.TryParse("abc", out double _));
+        Assert.True(XmlFns.TryParse("True", out bool b) && b);
+        Assert.False(XmlFns.TryParse("abc", out int _));
+        Assert.True(XmlFns.TryParse("5000000000", out long l) && l == 5000000000L);
+        Assert.False(XmlFns.TryParse("5000000000", out int _));
+        Assert.False(XmlFns.TryParse("-1", out uint _));
+        Assert.False(XmlFns.TryParse("abc", out double _));
+        Assert.False(XmlFns.TryParse("abc", out decimal _));
         Assert.True(XmlFns.TryParse("2020-05-06", out DateTime dt) && dt == new DateTime(2020, 5, 6));
-        Assert.ThrowsAny<Exception>(() => XmlFns.TryParse("not-a-guid", out Guid _));
+        Assert.False(XmlFns.TryParse("not-a-guid", out Guid _));
+        Assert.Equal(7, XmlFns.Parse("abc", 7));
+        Assert.Equal(2.5, XmlFns.Parse("abc", 2.5));
+        Assert.Equal(new DateTime(2001, 1, 1), XmlFns.Parse("31.31.2020x", new DateTime(2001, 1, 1)));
     }
 
     [Fact]
@@ -51,6 +57,7 @@ public class UtilXmlTests
             Assert.Equal(1.5, XmlFns.ToDouble("1,5", 0));
             Assert.Null(XmlFns.ParseNullableSingle("1,5"));
             Assert.Equal(1.5f, XmlFns.ParseNullableSingleEx("1,5"));
+            Assert.Equal(1.5m, XmlFns.ParseDecimalEx(1.5m.ToString()));
         });
         Assert.Equal(2, XmlFns.ToDouble("abc", 2));
         Assert.Equal(0m, XmlFns.ParseDecimalEx(""));

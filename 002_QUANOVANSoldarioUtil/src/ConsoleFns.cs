@@ -6,7 +6,7 @@ namespace QUANOVAN.Soldario.Util {
     /// </summary>
     public static class ConsoleFns {
         /// <summary>
-        /// Declared for locking but never used; WriteLineCore is not synchronized.
+        /// WriteLineCore holds it while it reads and updates the counters and the last message.
         /// </summary>
         static readonly object LockThis = 0;
         static int _num;
@@ -48,28 +48,30 @@ namespace QUANOVAN.Soldario.Util {
                     timeMessage = $"{DateTime.Now.ToString("H:mm:ss.ff")} ";
                     break;
             }
-            // Only non-forced messages are suppressed when equal to the previous one; the
-            // suppressed count saturates at uint.MaxValue.
-            if (!forceOut) {
-                if (_lastMessage != null && _lastMessage.Equals(message, StringComparison.Ordinal)) {
-                    if (_repeatCount < uint.MaxValue) {
-                        _repeatCount++;
+            lock (LockThis) {
+                // Only non-forced messages are suppressed when equal to the previous one; the
+                // suppressed count saturates at uint.MaxValue.
+                if (!forceOut) {
+                    if (_lastMessage != null && _lastMessage.Equals(message, StringComparison.Ordinal)) {
+                        if (_repeatCount < uint.MaxValue) {
+                            _repeatCount++;
+                        }
+                        return;
                     }
-                    return;
                 }
+
+                _num++;
+
+                // Before the next printed line, the repeated message is shown once more with its
+                // repeat count, and it takes the same number as the new line.
+                if (_repeatCount != 0) {
+                    Console.WriteLine($"{_num.ToString("00000")} : {timeMessage}{_lastMessage} || {_repeatCount}");
+                    _repeatCount = 0;
+                }
+
+                Console.WriteLine($"{_num.ToString("00000")} : {timeMessage}{message}");
+                _lastMessage = message;
             }
-
-            _num++;
-
-            // Before the next printed line, the repeated message is shown once more with its
-            // repeat count, and it takes the same number as the new line.
-            if (_repeatCount != 0) {
-                Console.WriteLine($"{_num.ToString("00000")} : {timeMessage}{_lastMessage} || {_repeatCount}");
-                _repeatCount = 0;
-            }
-
-            Console.WriteLine($"{_num.ToString("00000")} : {timeMessage}{message}");
-            _lastMessage = message;
         }
     }
 }

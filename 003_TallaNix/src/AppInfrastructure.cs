@@ -370,14 +370,13 @@ namespace TallaNix {
         }
 
         /// <summary>
-        /// Scales relative to 120 DPI. Within 2 DPI of 120 the value is unchanged. At DpiX 96, 100
-        /// becomes (int)(100*1.25) = 125. DpiX of 0 divides by zero, giving infinity, and the int
-        /// cast of that is undefined.
+        /// Scales relative to 120 DPI. Within 2 DPI of 120, or with DpiX unset, the value is
+        /// unchanged. At DpiX 96, 100 becomes (int)(100*0.8) = 80.
         /// </summary>
         public int ToScaledSize(int value) {
             const float sampleDpi = 120f;
-            if (Math.Abs(DpiX - sampleDpi) < 2) return value;
-            return (int)(value * (sampleDpi / DpiX));
+            if (DpiX <= 0 || Math.Abs(DpiX - sampleDpi) < 2) return value;
+            return (int)(value * (DpiX / sampleDpi));
         }
 
         /// <summary>

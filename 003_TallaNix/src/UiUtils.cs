@@ -84,8 +84,7 @@ namespace TallaNix
 		}
 
 		/// <summary>
-		/// Null stays null for every column type; unlisted types pass the value through unchanged,
-		/// and Decimal columns are converted to double, not decimal.
+		/// Null stays null for every column type; unlisted types pass the value through unchanged.
 		/// </summary>
 		public static object PrepareCellValue(UnboundColumnType columnType, object value)
 		{
@@ -97,7 +96,7 @@ namespace TallaNix
 				case UnboundColumnType.Integer:
 					return XmlFns.ChangeType(value, typeof(int), null);
 				case UnboundColumnType.Decimal:
-					return XmlFns.ChangeType(value, typeof(double), null);
+					return XmlFns.ChangeType(value, typeof(decimal), null);
 				case UnboundColumnType.DateTime:
 					return XmlFns.ChangeType(value, typeof(DateTime), null);
 				case UnboundColumnType.Boolean:

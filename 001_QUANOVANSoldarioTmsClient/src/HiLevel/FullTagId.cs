@@ -346,9 +346,12 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
             }
         }
 
+        /// <summary>
+        /// All null ids share one hash, as Equals takes them as equal.
+        /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.IsNull() ? -1 : base.GetHashCode();
         }
 
         #endregion

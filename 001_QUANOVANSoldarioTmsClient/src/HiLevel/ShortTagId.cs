@@ -206,12 +206,11 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
         }
 
         /// <summary>
-        /// The hash comes from the default struct hash, so any two ids that compare equal share it
-        /// only when all their fields match.
+        /// All null ids share one hash, as Equals takes them as equal; others hash all their fields.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.IsNull() ? -1 : base.GetHashCode();
         }
 
         #endregion

@@ -231,7 +231,7 @@ namespace QUANOVAN.Soldario.TmsClient.Wraps {
 
     public static bool TryDecompress(byte[] inArr, out byte[] outArr, int originalSize = -1) {
       // Without a size, output is capped at 65536 bytes.
-      return TryDecompress(inArr, out outArr, originalSize, Math.Max(originalSize, 65536));
+      return TryDecompress(inArr, out outArr, originalSize, 65536);
     }
 
     public static bool TryDecompress(byte[] inArr, out byte[] outArr, int originalSize, int buffSize) {
@@ -239,10 +239,10 @@ namespace QUANOVAN.Soldario.TmsClient.Wraps {
         buffSize = 65536; // for security only
       }
       outArr = null;
-      IntPtr outBuff = Marshal.AllocCoTaskMem(buffSize);
+      // With a known originalSize the native side is told that size as the room, so the buffer
+      // is made at least that large.
+      IntPtr outBuff = Marshal.AllocCoTaskMem(Math.Max(buffSize, originalSize));
       try {
-        // With a known originalSize the native side is told that size as the room, so it must not
-        // exceed buffSize.
         uint outLen = (uint)(originalSize > 0 ? originalSize : buffSize);
         if (CfShare.cfslzDecompress(inArr, (uint)inArr.Length, outBuff, ref outLen) != 0) {
           return false;

@@ -122,8 +122,10 @@ namespace QUANOVAN.Soldario.Util.Async
             }
             catch (Exception)
             {
+                // Nothing could catch a rethrow on the pool thread, so the run ends here as not
+                // successful.
                 FinalizeOperation(data);
-                throw;
+                return;
             }
             FinalizeOperation(data);
         }

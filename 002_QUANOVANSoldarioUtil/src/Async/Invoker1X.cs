@@ -73,10 +73,10 @@ namespace QUANOVAN.Soldario.Util.Async
             }
             catch (Exception)
             {
-                // The busy flag is cleared before rethrowing, otherwise the instance would stay
-                // busy.
+                // The busy flag is cleared, otherwise the instance would stay busy; nothing could
+                // catch a rethrow on the pool thread, so the success callback is skipped.
                 FinalizeOperation(data);
-                throw;
+                return;
             }
             FinalizeOperation(data);
         }

@@ -527,7 +527,7 @@ namespace QUANOVAN.Soldario.Util.Xml
                 {
                 }
             }
-            else
+            else try
             {
                 switch (Type.GetTypeCode(conversionType))
                 {
@@ -535,26 +535,24 @@ namespace QUANOVAN.Soldario.Util.Xml
                         outValue = text;
                         return true;
                     case TypeCode.Boolean:
-                        // Returns true for any non-empty text; the result is whatever
-                        // DbValueConvert.ToBool gives with false as fallback.
+                        // Only the text DbValueConvert.ToBool lists (t, f, true, false, 1 or 0, in
+                        // any case) is read; other text gives false.
                         outValue = DbValueConvert.ToBool(text, false);
-                        return true;
+                        return Array.IndexOf(new[] { "t", "f", "true", "false", "1", "0" }, text.Trim().ToLowerInvariant()) >= 0;
                     case TypeCode.Int16:
                     case TypeCode.UInt16:
                     case TypeCode.Int32:
                     case TypeCode.UInt32:
                     case TypeCode.Int64:
                     case TypeCode.UInt64:
-                        // All integer types share this path with fallback 0, and true is returned
-                        // whatever ToInt produced; Convert.ChangeType throws OverflowException
-                        // instead of returning false when the value does not fit, e.g. a negative
-                        // number for UInt32.
-                        outValue = DbValueConvert.ToInt(text, 0);
-                        outValue = Convert.ChangeType(outValue, conversionType);
+                        // The text is parsed as the integer type itself; text that does not parse,
+                        // or a value that does not fit, e.g. a negative number for UInt32, gives
+                        // false below.
+                        outValue = Convert.ChangeType(text, conversionType);
                         return true;
                     case TypeCode.Decimal:
                         // The Ex parsers throw FormatException when both invariant and current
-                        // culture fail, so this method can throw rather than return false.
+                        // culture fail, and that gives false below.
                         outValue = ParseDecimalEx(text);
                         return true;
                     case TypeCode.Single:
@@ -565,7 +563,7 @@ namespace QUANOVAN.Soldario.Util.Xml
                         return true;
                     default:
                         // DateTime, Guid and other non-primitive types end here; ConvertFromString
-                        // throws on text it cannot convert, and that exception reaches the caller.
+                        // throws on text it cannot convert, and that gives false below.
                         converter = TypeDescriptor.GetConverter(conversionType);
                         if (converter != null)
                         {
@@ -578,6 +576,10 @@ namespace QUANOVAN.Soldario.Util.Xml
                             return true;
                         }
                 }
+            }
+            catch (Exception)
+            {
+                outValue = null;
             }
 
             return false;
@@ -627,8 +629,7 @@ namespace QUANOVAN.Soldario.Util.Xml
         public static TValue Parse<TValue>(string text, TValue defValue)
         {
             TValue value;
-            // defValue covers only a false result; exceptions from the numeric and converter
-            // branches of TryParse propagate.
+            // defValue covers a false result, so text that does not parse gives defValue.
             if (!TryParse(text, out value)) return defValue;
             return value;
         }
@@ -704,9 +705,10 @@ namespace QUANOVAN.Soldario.Util.Xml
             try
             {
                 // Invariant culture is tried first so text with a dot decimal separator parses the
-                // same on every machine; the current culture is the fallback, and its exception
-                // propagates if it also fails.
-                return decimal.Parse(text, NumberStyles.Number, NumberFormatInfo.InvariantInfo);
+                // same on every machine; Float style allows no thousands separator, so "1,5" is
+                // left to the current culture, the fallback, whose exception propagates if it also
+                // fails.
+                return decimal.Parse(text, NumberStyles.Float, NumberFormatInfo.InvariantInfo);
             }
             catch (Exception)
             {

@@ -6,7 +6,7 @@ namespace TallaNix.Data
 	{
 		/// <summary>
 		/// Clears a tag whose kind no longer fits the operation, for example a Ts tag after
-		/// switching to TtLess.
+		/// switching to TtLess, or any tag after switching to an operation that takes none.
 		/// </summary>
 		public void Coerce()
 		{
@@ -24,7 +24,7 @@ namespace TallaNix.Data
 				}
 				else
 				{
-					if (TagId.TagType != TagType.TS)
+					if (!UseTs() || TagId.TagType != TagType.TS)
 					{
 						TagId = FullTagId.Null;
 						return;

@@ -111,9 +111,8 @@ namespace TallaNix.UI.ConditionGrid
 			// свой биндинг для гридконтрола
 			_view.itemsBindingSource.CurrentChanged += itemsBindingSource_CurrentChanged;
 
-			// Global settings are applied again on every settings change. The listener is never
-			// removed, not even in Dispose.
-			Infr.SettingsChanged.AddListener((x1, x2) => ApplyGlobalSettings());
+			// Global settings are applied again on every settings change, until Dispose.
+			Infr.SettingsChanged.AddListener(OnSettingsChanged);
 
 			Infr.RefreshViews += OnRefreshViews;
 			BuildColumns();
@@ -148,6 +147,11 @@ namespace TallaNix.UI.ConditionGrid
 
 			gridView.OptionsSelection.MultiSelectMode = Infr.GridMultiSelectMode;
 			gridView.OptionsBehavior.EditorShowMode = Infr.GridEditorShowMode;
+		}
+
+		private void OnSettingsChanged(object x1, object x2)
+		{
+			ApplyGlobalSettings();
 		}
 
 		public void WriteUi()
@@ -338,8 +342,8 @@ namespace TallaNix.UI.ConditionGrid
 			colTag.AppearanceHeader.TextOptions.HAlignment = HorzAlignment.Center;
 			// TagIdPresentation is shown through CustomFormatter, which splits the parsed tag id
 			// into three space-separated parts to match the header.
-			colTag.RealColumnEdit.EditFormat.FormatType = FormatType.Custom;
-			colTag.RealColumnEdit.EditFormat.Format = new CustomFormatter();
+			colTag.DisplayFormat.FormatType = FormatType.Custom;
+			colTag.DisplayFormat.Format = new CustomFormatter();
 
 			var colObjName = gridView.Columns.AddVisible("ObjectName");
 			colObjName.Name = "ObjectName";
@@ -581,13 +585,14 @@ namespace TallaNix.UI.ConditionGrid
 		#region Implementation of IDisposable
 
 		/// <summary>
-		/// Only the lagged manager and the RefreshViews subscription are released here. The grid
-		/// event handlers and the settings listener stay attached.
+		/// Only the lagged manager and the RefreshViews and settings subscriptions are released
+		/// here. The grid event handlers stay attached.
 		/// </summary>
 		public void Dispose()
 		{
 			_currentItemChangedExecutionManager.Dispose();
 			Infr.RefreshViews -= OnRefreshViews;
+			Infr.SettingsChanged.RemoveListener(OnSettingsChanged);
 		}
 
 		#endregion

@@ -104,8 +104,8 @@ namespace TallaNix.UI.DirectiveGrid
             _view.itemsBindingSource.CurrentChanged += itemsBindingSource_CurrentChanged;
 
             // Settings changes re-apply only the selection mode and editor show mode; the listener
-            // is not removed in Dispose, unlike RefreshViews.
-            _infr.SettingsChanged.AddListener((x1,x2) => ApplyGlobalSettings());
+            // is removed in Dispose, like RefreshViews.
+            _infr.SettingsChanged.AddListener(OnSettingsChanged);
 
             _infr.RefreshViews += OnRefreshViews;
 
@@ -135,6 +135,11 @@ namespace TallaNix.UI.DirectiveGrid
             var gridView = _view.gridView1;
             gridView.OptionsSelection.MultiSelectMode = _infr.GridMultiSelectMode;
             gridView.OptionsBehavior.EditorShowMode = _infr.GridEditorShowMode;
+        }
+
+        private void OnSettingsChanged(object x1, object x2)
+        {
+            ApplyGlobalSettings();
         }
       
         public void WriteUi()
@@ -577,6 +582,7 @@ namespace TallaNix.UI.DirectiveGrid
         {
             _currentItemChangedExecutionManager.Dispose();
             _infr.RefreshViews -= OnRefreshViews;
+            _infr.SettingsChanged.RemoveListener(OnSettingsChanged);
         }
     }
 }

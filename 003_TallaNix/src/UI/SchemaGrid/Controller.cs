@@ -93,7 +93,7 @@ namespace TallaNix.UI.SchemaGrid
 			ApplyGlobalSettings();
 
 			_view.itemsBindingSource.CurrentChanged += itemsBindingSource_CurrentChanged;
-			_infr.SettingsChanged.AddListener((x1, x2) => ApplyGlobalSettings());
+			_infr.SettingsChanged.AddListener(OnSettingsChanged);
 		    _infr.RefreshViews += OnRefreshViews;
 
 			// Columns must exist before RestoreLayoutFromXml, because the saved layout is applied
@@ -129,6 +129,11 @@ namespace TallaNix.UI.SchemaGrid
             var gridView = _view.bandedGridView1;
             gridView.OptionsSelection.MultiSelectMode = _infr.GridMultiSelectMode;
             gridView.OptionsBehavior.EditorShowMode = _infr.GridEditorShowMode;
+		}
+
+		private void OnSettingsChanged(object x1, object x2)
+		{
+			ApplyGlobalSettings();
 		}
 
 		public void WriteUi()
@@ -634,13 +639,14 @@ namespace TallaNix.UI.SchemaGrid
 		}
 
 		/// <summary>
-		/// Unsubscribes from RefreshViews, so a disposed controller no longer resets its binding
-		/// source on refresh.
+		/// Unsubscribes from RefreshViews and SettingsChanged, so a disposed controller no longer
+		/// resets its binding source on refresh or touches its grid on a settings change.
 		/// </summary>
 		public void Dispose()
 		{
 			_currentItemChangedExecutionManager.Dispose();
             _infr.RefreshViews -= OnRefreshViews;
+			_infr.SettingsChanged.RemoveListener(OnSettingsChanged);
 		}
 	}
 }

@@ -131,10 +131,7 @@ namespace TallaNix.UI.ScriptGrid
 
 				_view.itemsBindingSource.CurrentChanged += itemsBindingSource_CurrentChanged;
 
-            _infr.SettingsChanged.AddListener((x1, x2) =>
-            {
-                ApplyGlobalSettings();
-            });
+            _infr.SettingsChanged.AddListener(OnSettingsChanged);
 
 				_infr.RefreshViews += OnRefreshViews;
 
@@ -167,6 +164,11 @@ namespace TallaNix.UI.ScriptGrid
 
             gridView.OptionsSelection.MultiSelectMode = _infr.GridMultiSelectMode;
             gridView.OptionsBehavior.EditorShowMode = _infr.GridEditorShowMode;
+        }
+
+        private void OnSettingsChanged(object x1, object x2)
+        {
+            ApplyGlobalSettings();
         }
 
 		  public void WriteUi()
@@ -208,7 +210,8 @@ namespace TallaNix.UI.ScriptGrid
 
                 // !!! Событие CurrentChanged при изменении DataSource нужно возбудить вручную, т.к. если nDataSource 
                 // не pусто а новое значение - пусто то событие не возбуждается. Без него никак не обновиться ui
-
+                // The flag is cleared first, or OnCurrItemChanged would drop the event.
+                _lockEvents = false;
                 OnCurrItemChanged();
 
 					 // The add button is disabled whenever there is no script collection, either
@@ -566,6 +569,7 @@ namespace TallaNix.UI.ScriptGrid
             _currentItemChangedExecutionManager.Dispose();
 
             _infr.RefreshViews -= OnRefreshViews;
+            _infr.SettingsChanged.RemoveListener(OnSettingsChanged);
         }
     }
 }

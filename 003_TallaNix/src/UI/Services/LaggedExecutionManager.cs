@@ -66,6 +66,9 @@ namespace TallaNix.UI.Services
             }
             catch (Exception)
             {
+                // A failed action ends the worker too, so a later order starts a fresh one.
+                lock (LockThis)
+                    this._startFlag = false;
             }
         }
         public void Dispose()

@@ -235,15 +235,19 @@ namespace TallaNix.UI.Services
         private void gridControl_RecordCellStyle(object sender, GetCustomRowCellStyleEventArgs e)
         {
         }
+        /// <summary>
+        /// Made on the first draw of a read-only row and kept for every later one.
+        /// </summary>
+        private Font _boldFont;
         private void gridControl_CustomDrawRowHeaderCell(object sender, CustomDrawRowHeaderCellEventArgs e)
         {
             if (e.Row.Properties.ReadOnly)
-                e.Appearance.Font = new Font(e.Appearance.Font, FontStyle.Bold);
+                e.Appearance.Font = _boldFont ?? (_boldFont = new Font(e.Appearance.Font, FontStyle.Bold));
         }
         private void gridControl_CustomDrawRowValueCell(object sender, CustomDrawRowValueCellEventArgs e)
         {
             if (e.Row.Properties.ReadOnly)
-                e.Appearance.Font = new Font(e.Appearance.Font, FontStyle.Bold);
+                e.Appearance.Font = _boldFont ?? (_boldFont = new Font(e.Appearance.Font, FontStyle.Bold));
         }
         private void gridControl_PopupMenuShowing(object sender, PopupMenuShowingEventArgs e)
         {
@@ -334,6 +338,7 @@ namespace TallaNix.UI.Services
 
             this._gridControl.Rows.Clear();
             this._gridControl.RepositoryItems.Clear();
+            this.CurrCategoryRow = null;
         }
         public void Build()
         {
