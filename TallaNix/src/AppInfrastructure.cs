@@ -72,9 +72,9 @@ namespace TallaNix {
 
         public MainForm MainForm { get { return _mainForm; } }
         public UI.SchemaGrid.Controller  SchemaGridController { get; private set; }
-        public UI.ConditionGrid.Controller1 SchemaConditionGridController { get; private set; }
+        public UI.ConditionGrid.SchemaConditionsController SchemaConditionGridController { get; private set; }
         public UI.ScriptGrid.Controller  ScriptGridController { get; private set; }
-        public UI.ConditionGrid.Controller2 ScriptConditionGridController { get; private set; }
+        public UI.ConditionGrid.ScriptConditionsController ScriptConditionGridController { get; private set; }
         public UI.DirectiveGrid.Controller ScriptDirectiveGridController { get; private set; }
 
         public string IfaceDataPath { get; private set; }
@@ -327,9 +327,9 @@ namespace TallaNix {
             if (ScriptGridController != null) ScriptGridController.WriteUi();
         }
 
-        internal UI.ConditionGrid.Controller1 EnsureSchemaConditionGridController() {
+        internal UI.ConditionGrid.SchemaConditionsController EnsureSchemaConditionGridController() {
             if (SchemaConditionGridController == null) {
-                var condGridController = SchemaConditionGridController = new UI.ConditionGrid.Controller1();
+                var condGridController = SchemaConditionGridController = new UI.ConditionGrid.SchemaConditionsController();
                 condGridController.CreateView();
                 condGridController.Initialize();
             }
@@ -351,9 +351,9 @@ namespace TallaNix {
             if (ScriptDirectiveGridController != null) ScriptDirectiveGridController.WriteUi();
         }
 
-        internal UI.ConditionGrid.Controller2 EnsureScriptConditionGridController() {
+        internal UI.ConditionGrid.ScriptConditionsController EnsureScriptConditionGridController() {
             if (ScriptConditionGridController == null) {
-                var condGridController = ScriptConditionGridController = new UI.ConditionGrid.Controller2();
+                var condGridController = ScriptConditionGridController = new UI.ConditionGrid.ScriptConditionsController();
                 condGridController.CreateView();
                 condGridController.Initialize();
             }

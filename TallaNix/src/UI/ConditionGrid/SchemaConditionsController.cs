@@ -5,7 +5,7 @@ namespace TallaNix.UI.ConditionGrid
 	/// <summary>
 	/// Conditions of the current schema, with the usage-type column.
 	/// </summary>
-	public class Controller1 : ControllerBase
+	public class SchemaConditionsController : ControllerBase
 	{
 		protected override IHaveConditions GetConditionsHost()
 		{

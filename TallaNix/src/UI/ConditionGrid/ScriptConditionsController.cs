@@ -5,7 +5,7 @@ namespace TallaNix.UI.ConditionGrid
 	/// <summary>
 	/// Conditions of the current script.
 	/// </summary>
-	public class Controller2 : ControllerBase
+	public class ScriptConditionsController : ControllerBase
 	{
 		protected override IHaveConditions GetConditionsHost()
 		{
