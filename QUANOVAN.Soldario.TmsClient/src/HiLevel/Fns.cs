@@ -33,11 +33,9 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
         {
             switch (tagType)
             {
-                // The type codes 32768, 32769 and 32770 match TM_STATUS, TM_ANALOG and TM_ACCUM in
-                // TmObjectType.
-                case TagType.TS: return Tmconn.GetObjectName(cid, 32768, (short)part1, (short)part2, (short)part3);
-                case TagType.TIT: return Tmconn.GetObjectName(cid, 32769, (short)part1, (short)part2, (short)part3);
-                case TagType.TII: return Tmconn.GetObjectName(cid, 32770, (short)part1, (short)part2, (short)part3);
+                case TagType.TS: return Tmconn.GetObjectName(cid, (ushort)TmObjectType.TM_STATUS, (short)part1, (short)part2, (short)part3);
+                case TagType.TIT: return Tmconn.GetObjectName(cid, (ushort)TmObjectType.TM_ANALOG, (short)part1, (short)part2, (short)part3);
+                case TagType.TII: return Tmconn.GetObjectName(cid, (ushort)TmObjectType.TM_ACCUM, (short)part1, (short)part2, (short)part3);
                 
                 default: return null;
             }
@@ -55,9 +53,9 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
         {
             switch (tagType)
             {
-                case TagType.TS: return Tmconn.TryGetObjectName(cid, 32768, (short)part1, (short)part2, (short)part3);
-                case TagType.TIT: return Tmconn.TryGetObjectName(cid, 32769, (short)part1, (short)part2, (short)part3);
-                case TagType.TII: return Tmconn.TryGetObjectName(cid, 32770, (short)part1, (short)part2, (short)part3);
+                case TagType.TS: return Tmconn.TryGetObjectName(cid, (ushort)TmObjectType.TM_STATUS, (short)part1, (short)part2, (short)part3);
+                case TagType.TIT: return Tmconn.TryGetObjectName(cid, (ushort)TmObjectType.TM_ANALOG, (short)part1, (short)part2, (short)part3);
+                case TagType.TII: return Tmconn.TryGetObjectName(cid, (ushort)TmObjectType.TM_ACCUM, (short)part1, (short)part2, (short)part3);
 
                 default: return null;
             }
@@ -65,14 +63,14 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
 
         public static string GetChName(int cid, int part1)
         {
-            // 36864 is TM_CHANNEL; the unit and point parts are zero for a channel name.
-            return Tmconn.GetObjectName(cid, 36864, (short)part1, 0, 0);
+            // The unit and point parts are zero for a channel name.
+            return Tmconn.GetObjectName(cid, (ushort)TmObjectType.TM_CHANNEL, (short)part1, 0, 0);
         }
 
         public static string GetRtuName(int cid, int part1, int part2)
         {
-            // 36865 is TM_RTU; the point part is zero for a unit name.
-            return Tmconn.GetObjectName(cid, 36865, (short)part1, (short)part2, 0);
+            // The point part is zero for a unit name.
+            return Tmconn.GetObjectName(cid, (ushort)TmObjectType.TM_RTU, (short)part1, (short)part2, 0);
         }
 
         /// <summary>
@@ -103,17 +101,17 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
                 return;
             }
             List<FullTagId> list = new List<FullTagId>();
-            foreach (KeyValuePair<int, Dictionary<int, Dictionary<TagType, List<int>>>> current in tagTree)
+            foreach (KeyValuePair<int, Dictionary<int, Dictionary<TagType, List<int>>>> channel in tagTree)
             {
-                foreach (KeyValuePair<int, Dictionary<TagType, List<int>>> current2 in current.Value)
+                foreach (KeyValuePair<int, Dictionary<TagType, List<int>>> rtu in channel.Value)
                 {
-                    foreach (KeyValuePair<TagType, List<int>> current3 in current2.Value)
+                    foreach (KeyValuePair<TagType, List<int>> kind in rtu.Value)
                     {
-                        foreach (int current4 in current3.Value)
+                        foreach (int point in kind.Value)
                         {
                             // The order follows dictionary enumeration, so callers should sort if
                             // they need a stable order.
-                            list.Add(new FullTagId(current3.Key, current.Key, current2.Key, current4));
+                            list.Add(new FullTagId(kind.Key, channel.Key, rtu.Key, point));
                         }
                     }
                 }
@@ -130,12 +128,10 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
         /// </summary>
         public static Dictionary<int, Dictionary<int, Dictionary<TagType, List<int>>>> GetTagTree(int cid)
         {
-            Dictionary<int, Dictionary<int, Dictionary<TagType, List<int>>>> result;
             using (MarshalHelper marshalHelper = new MarshalHelper(510))
             {
-                result = Fns.GetTagTree(marshalHelper, cid);
+                return Fns.GetTagTree(marshalHelper, cid);
             }
-            return result;
         }
 
         /// <summary>
@@ -144,79 +140,70 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
         /// </summary>
         private static Dictionary<int, Dictionary<int, Dictionary<TagType, List<int>>>> GetTagTree(MarshalHelper pHelper, int cid)
         {
-            Dictionary<int, Dictionary<int, Dictionary<TagType, List<int>>>> dictionary = new Dictionary<int, Dictionary<int, Dictionary<TagType, List<int>>>>();
-            short[] array;
-            // The same array variable is reused for the point lists below; the channel list is
-            // copied into array2 first so the outer loop is not disturbed.
-            Tmconn.EnumTags(pHelper, cid, TmObjectType.TM_CHANNEL, out array, 0, 0, 0);
-            if (array != null)
+            Dictionary<int, Dictionary<int, Dictionary<TagType, List<int>>>> tree = new Dictionary<int, Dictionary<int, Dictionary<TagType, List<int>>>>();
+            short[] channels;
+            Tmconn.EnumTags(pHelper, cid, TmObjectType.TM_CHANNEL, out channels, 0, 0, 0);
+            if (channels != null)
             {
-                short[] array2 = array;
-                for (int i = 0; i < array2.Length; i++)
+                for (int i = 0; i < channels.Length; i++)
                 {
-                    int num = (int)array2[i];
-                    Dictionary<int, Dictionary<TagType, List<int>>> dictionary2 = new Dictionary<int, Dictionary<TagType, List<int>>>();
-                    short[] array3;
+                    short channel = channels[i];
+                    Dictionary<int, Dictionary<TagType, List<int>>> rtuTree = new Dictionary<int, Dictionary<TagType, List<int>>>();
+                    short[] rtus;
                     // The trailing 1 here and in the point calls is a flag passed as is to the
                     // native enumeration.
-                    Tmconn.EnumTags(pHelper, cid, TmObjectType.TM_RTU, out array3, (short)num, 1, 0);
-                    if (array3 != null)
+                    Tmconn.EnumTags(pHelper, cid, TmObjectType.TM_RTU, out rtus, channel, 1, 0);
+                    if (rtus != null)
                     {
-                        short[] array4 = array3;
-                        for (int j = 0; j < array4.Length; j++)
+                        for (int j = 0; j < rtus.Length; j++)
                         {
-                            int num2 = (int)array4[j];
-                            Dictionary<TagType, List<int>> dictionary3 = new Dictionary<TagType, List<int>>();
-                            Tmconn.EnumTags(pHelper, cid, TmObjectType.TM_STATUS, out array, (short)num, (short)num2, 1);
-                            if (array != null)
+                            short rtu = rtus[j];
+                            Dictionary<TagType, List<int>> pointsByKind = new Dictionary<TagType, List<int>>();
+                            short[] points;
+                            Tmconn.EnumTags(pHelper, cid, TmObjectType.TM_STATUS, out points, channel, rtu, 1);
+                            if (points != null)
                             {
-                                List<int> list = new List<int>();
-                                short[] array5 = array;
-                                for (int k = 0; k < array5.Length; k++)
+                                List<int> statusPoints = new List<int>();
+                                for (int k = 0; k < points.Length; k++)
                                 {
-                                    int item = (int)array5[k];
-                                    list.Add(item);
+                                    statusPoints.Add(points[k]);
                                 }
                                 // A kind is added only when the server returns a list for it, so a
                                 // missing key means no points of that kind.
-                                dictionary3.Add(TagType.TS, list);
+                                pointsByKind.Add(TagType.TS, statusPoints);
                             }
-                            Tmconn.EnumTags(pHelper, cid, TmObjectType.TM_ANALOG, out array, (short)num, (short)num2, 1);
-                            if (array != null)
+                            Tmconn.EnumTags(pHelper, cid, TmObjectType.TM_ANALOG, out points, channel, rtu, 1);
+                            if (points != null)
                             {
-                                List<int> list2 = new List<int>();
-                                short[] array6 = array;
-                                for (int l = 0; l < array6.Length; l++)
+                                List<int> analogPoints = new List<int>();
+                                for (int l = 0; l < points.Length; l++)
                                 {
-                                    int item2 = (int)array6[l];
-                                    list2.Add(item2);
+                                    analogPoints.Add(points[l]);
                                 }
-                                dictionary3.Add(TagType.TIT, list2);
+                                pointsByKind.Add(TagType.TIT, analogPoints);
                             }
-                            Tmconn.EnumTags(pHelper, cid, TmObjectType.TM_ACCUM, out array, (short)num, (short)num2, 1);
-                            if (array != null)
+                            Tmconn.EnumTags(pHelper, cid, TmObjectType.TM_ACCUM, out points, channel, rtu, 1);
+                            if (points != null)
                             {
-                                List<int> list3 = new List<int>();
-                                short[] array7 = array;
-                                for (int m = 0; m < array7.Length; m++)
+                                List<int> accumPoints = new List<int>();
+                                for (int m = 0; m < points.Length; m++)
                                 {
-                                    int item3 = (int)array7[m];
-                                    list3.Add(item3);
+                                    accumPoints.Add(points[m]);
                                 }
-                                dictionary3.Add(TagType.TII, list3);
+                                pointsByKind.Add(TagType.TII, accumPoints);
                             }
-                            dictionary2.Add(num2, dictionary3);
+                            rtuTree.Add(rtu, pointsByKind);
                         }
                     }
-                    dictionary.Add(num, dictionary2);
+                    tree.Add(channel, rtuTree);
                 }
             }
             // An empty tree is reported as null, which GetTagIds treats as no tags.
-            if (dictionary.Count == 0)
+            if (tree.Count == 0)
             {
                 return null;
             }
-            return dictionary;
+            return tree;
         }
 
         /// <summary>
@@ -225,8 +212,8 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
         public static string GetTitMeasure(int cid, ShortTagId tagId)
         {
             string result;
-            double num;
-            if (Fns.QueryTIT(cid, tagId, default(DateTime?), out num, out result))
+            double value;
+            if (Fns.QueryTIT(cid, tagId, null, out value, out result))
             {
                 return result;
             }
@@ -245,26 +232,25 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
             uint ut;
             if (dt.HasValue)
             {
-                UnixDateTime unixDateTime = UnixDateTime.ToUnixDateTime(dt.Value);
-                ut = unixDateTime.TotalTicks;
+                ut = UnixDateTime.ToUnixDateTime(dt.Value).TotalTicks;
             }
             else
             {
                 ut = 0u;
             }
-            TAdrTm[] array = new TAdrTm[1];
-            array[0].Ch = (short)tagId.Part1;
-            array[0].RTU = (short)tagId.Part2;
-            array[0].Point = (short)tagId.Part3;
-            TAnalogPoint[] array2 = TAnalogPoint.CreateArray(1);
+            TAdrTm[] addrs = new TAdrTm[1];
+            addrs[0].Ch = (short)tagId.Part1;
+            addrs[0].RTU = (short)tagId.Part2;
+            addrs[0].Point = (short)tagId.Part3;
+            TAnalogPoint[] points = TAnalogPoint.CreateArray(1);
             // Reset before the call so a point the server does not fill still reads as its reset
             // state.
-            TAnalogPoint.Reset(array2);
-            Tmconn.tmcAnalogByList(cid, 1, array, array2, ut, 0);
-            TAnalogPoint tAnalogPoint = array2[0];
-            tagValue = (double)tAnalogPoint.asFloat;
-            measure = tAnalogPoint.GetUnit();
-            return (TagFlags)tAnalogPoint.Flags != TagFlags.NODATA;
+            TAnalogPoint.Reset(points);
+            Tmconn.tmcAnalogByList(cid, 1, addrs, points, ut, 0);
+            TAnalogPoint point = points[0];
+            tagValue = point.asFloat;
+            measure = point.GetUnit();
+            return (TagFlags)point.Flags != TagFlags.NODATA;
         }
 
         /// <summary>
@@ -273,8 +259,8 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
         public static string GetTiiMeasure(int cid, ShortTagId tagId)
         {
             string result;
-            double num;
-            if (Fns.QueryTII(cid, tagId, default(DateTime?), out num, out result))
+            double value;
+            if (Fns.QueryTII(cid, tagId, null, out value, out result))
             {
                 return result;
             }
@@ -291,24 +277,23 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
             uint ut;
             if (dt.HasValue)
             {
-                UnixDateTime unixDateTime = UnixDateTime.ToUnixDateTime(dt.Value);
-                ut = unixDateTime.TotalTicks;
+                ut = UnixDateTime.ToUnixDateTime(dt.Value).TotalTicks;
             }
             else
             {
                 ut = 0u;
             }
-            TAdrTm[] array = new TAdrTm[1];
-            array[0].Ch = (short)tagId.Part1;
-            array[0].RTU = (short)tagId.Part2;
-            array[0].Point = (short)tagId.Part3;
-            TAccumPoint[] array2 = TAccumPoint.CreateArray(1);
-            TAccumPoint.Reset(array2);
-            Tmconn.tmcAccumByList(cid, 1, array, array2, ut);
-            TAccumPoint tAccumPoint = array2[0];
-            tagValue = tAccumPoint.Value;
-            measure = tAccumPoint.GetUnit();
-            return (TagFlags)tAccumPoint.Flags != TagFlags.NODATA;
+            TAdrTm[] addrs = new TAdrTm[1];
+            addrs[0].Ch = (short)tagId.Part1;
+            addrs[0].RTU = (short)tagId.Part2;
+            addrs[0].Point = (short)tagId.Part3;
+            TAccumPoint[] points = TAccumPoint.CreateArray(1);
+            TAccumPoint.Reset(points);
+            Tmconn.tmcAccumByList(cid, 1, addrs, points, ut);
+            TAccumPoint point = points[0];
+            tagValue = point.Value;
+            measure = point.GetUnit();
+            return (TagFlags)point.Flags != TagFlags.NODATA;
         }
     }
 }

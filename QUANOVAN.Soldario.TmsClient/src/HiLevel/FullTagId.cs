@@ -72,34 +72,32 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
                 {
                     try
                     {
-                        string s1 = fields[0].ToUpper();
+                        string first = fields[0].ToUpper();
                         // An empty first field throws here, and the catch turns it into false.
-                        if (s1[0] == '#')
+                        if (first[0] == '#')
                         {
-                            s1 = s1.Remove(0, 1);
+                            first = first.Remove(0, 1);
                         }
 
-                        if (s1.Length < 2)
+                        if (first.Length < 2)
                         {
                             return false;
                         }
-                        if (s1[0] != 'T')
+                        if (first[0] != 'T')
                         {
                             return false;
                         }
                         TagType tagType;
-                        switch (s1[1])
+                        switch (first[1])
                         {
                             case 'C': tagType = TagType.TS; break;
                             case 'T': tagType = TagType.TIT; break;
                             case 'I': tagType = TagType.TII; break;
                             default: return false;
                         }
-                        s1 = s1.Remove(0, 2);
+                        first = first.Remove(0, 2);
 
-                        string s2 = fields[1];
-                        string s3 = fields[2];
-                        tma = new FullTagId(tagType, UInt16.Parse(s1), UInt16.Parse(s2), UInt16.Parse(s3));
+                        tma = new FullTagId(tagType, UInt16.Parse(first), UInt16.Parse(fields[1]), UInt16.Parse(fields[2]));
                         return true;
                     }
                     catch (Exception)
@@ -148,16 +146,14 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
                 {
                     try
                     {
-                        string s1 = fields[0];
-                        string s2 = fields[1];
-                        string s3 = fields[2];
-                        if (s1.StartsWith("#"))
+                        string first = fields[0];
+                        if (first.StartsWith("#"))
                         {
                             // Removes a three-character prefix such as "#TT", left only when
                             // leading text is not skipped.
-                            s1 = s1.Remove(0, 3);
+                            first = first.Remove(0, 3);
                         }
-                        tma = new FullTagId(coerceType, UInt16.Parse(s1), UInt16.Parse(s2), UInt16.Parse(s3));
+                        tma = new FullTagId(coerceType, UInt16.Parse(first), UInt16.Parse(fields[1]), UInt16.Parse(fields[2]));
                         return true;
                     }
                     catch (Exception)
@@ -262,8 +258,7 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
         {
             if (asIs)
             {
-                string s1 = string.Format("{0}:{1}:{2}:{3}", this.TagType, this.mPart1, this.mPart2, this.mPart3);
-                return s1;
+                return string.Format("{0}:{1}:{2}:{3}", this.TagType, this.mPart1, this.mPart2, this.mPart3);
             }
 
             if (this.mPart1 < 0)
@@ -286,8 +281,7 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
                 case TagType.TII: prefix = "#TI"; break;
             }
 
-            string s = string.Format("{0}:{1}:{2}:{3}", prefix, this.mPart1, this.mPart2, this.mPart3);
-            return s;
+            return string.Format("{0}:{1}:{2}:{3}", prefix, this.mPart1, this.mPart2, this.mPart3);
         }
         #endregion
 
@@ -298,23 +292,23 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
         /// </summary>
         public int CompareTo(object pOther)
         {
-            FullTagId _pOther = (FullTagId)pOther;
-            int ret = this.mTagType.CompareTo(_pOther.TagType);
+            FullTagId other = (FullTagId)pOther;
+            int ret = this.mTagType.CompareTo(other.TagType);
             if (ret != 0)
             {
                 return ret;
             }
-            ret = this.Part1.CompareTo(_pOther.Part1);
+            ret = this.Part1.CompareTo(other.Part1);
             if (ret != 0)
             {
                 return ret;
             }
-            ret = this.Part2.CompareTo(_pOther.Part2);
+            ret = this.Part2.CompareTo(other.Part2);
             if (ret != 0)
             {
                 return ret;
             }
-            ret = this.Part3.CompareTo(_pOther.Part3);
+            ret = this.Part3.CompareTo(other.Part3);
             return ret;
         }
 

@@ -6,8 +6,8 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
     {
         public QueryAccumValuesHelper()
         {
-            // Counter points; 32770 matches TM_ACCUM.
-            TagType = 32770;
+            // Counter points.
+            TagType = (ushort)TmObjectType.TM_ACCUM;
         }
     }
 }

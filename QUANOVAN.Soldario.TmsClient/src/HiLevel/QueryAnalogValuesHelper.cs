@@ -6,8 +6,8 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
     {
         public QueryAnalogValuesHelper()
         {
-            // Analog points; 32769 matches TM_ANALOG.
-            TagType = 32769;
+            // Analog points.
+            TagType = (ushort)TmObjectType.TM_ANALOG;
         }
     }
 }

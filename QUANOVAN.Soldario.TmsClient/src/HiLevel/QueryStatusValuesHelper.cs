@@ -6,8 +6,8 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
     {
         public QueryStatusValuesHelper()
         {
-            // Status points; 32768 matches TM_STATUS.
-            TagType = 32768;
+            // Status points.
+            TagType = (ushort)TmObjectType.TM_STATUS;
         }
     }
 }

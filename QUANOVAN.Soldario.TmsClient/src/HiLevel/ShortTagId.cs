@@ -61,28 +61,28 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
         {
             List<ShortTagId> list1 = new List<ShortTagId>(pArr1);
             List<ShortTagId> list2 = new List<ShortTagId>(pArr2);
-            List<ShortTagId> list3 = new List<ShortTagId>();
-            List<ShortTagId> list4 = new List<ShortTagId>();
+            List<ShortTagId> uniq1 = new List<ShortTagId>();
+            List<ShortTagId> uniq2 = new List<ShortTagId>();
             for (int i = 0; i < pArr1.Length; i++)
             {
                 ShortTagId tagId = pArr1[i];
-                if (!list2.Exists((ShortTagId match) => match.Equals(tagId)) && !list3.Exists((ShortTagId match) => match.Equals(tagId)))
+                if (!list2.Exists((ShortTagId match) => match.Equals(tagId)) && !uniq1.Exists((ShortTagId match) => match.Equals(tagId)))
                 {
-                    list3.Add(tagId);
+                    uniq1.Add(tagId);
                 }
             }
             for (int j = 0; j < pArr2.Length; j++)
             {
                 ShortTagId tagId = pArr2[j];
-                if (!list1.Exists((ShortTagId match) => match.Equals(tagId)) && !list4.Exists((ShortTagId match) => match.Equals(tagId)))
+                if (!list1.Exists((ShortTagId match) => match.Equals(tagId)) && !uniq2.Exists((ShortTagId match) => match.Equals(tagId)))
                 {
-                    list4.Add(tagId);
+                    uniq2.Add(tagId);
                 }
             }
-            list3.Sort();
-            list4.Sort();
-            pArr1Uniq = list3.ToArray();
-            pArr2Uniq = list4.ToArray();
+            uniq1.Sort();
+            uniq2.Sort();
+            pArr1Uniq = uniq1.ToArray();
+            pArr2Uniq = uniq2.ToArray();
         }
         #endregion
 
@@ -148,8 +148,7 @@ namespace QUANOVAN.Soldario.TmsClient.HiLevel
 
         public override string ToString()
         {
-            string str = (string.Concat(new object[]{this.mPart1, ":", this.mPart2, ":", this.mPart3 }));
-            return str; 
+            return string.Concat(new object[]{this.mPart1, ":", this.mPart2, ":", this.mPart3 });
         }
 
         #endregion

@@ -653,7 +653,7 @@ namespace QUANOVAN.Soldario.TmsClient.Wraps {
     private static string EditGrab(string machineName, string fname, string username) {
       var ptr = CfShare.cfsEditGrab(machineName, true, fname, username, IntPtr.Zero, IntPtr.Zero, 0);
       try {
-        return ptr == IntPtr.Zero ? null : Marshal.PtrToStringAnsi(ptr); ;
+        return ptr == IntPtr.Zero ? null : Marshal.PtrToStringAnsi(ptr);
       } finally {
         if (ptr != IntPtr.Zero) {
           CfShare.cfsFreeMemory(ptr);

@@ -85,7 +85,7 @@ namespace QUANOVAN.Soldario.TmsClient.Wraps
 	}
 
 	/// <summary>
-	/// The same codes are passed as raw numbers in Fns and in the query helpers.
+	/// The same codes are passed, cast to ushort, in Fns and in the query helpers.
 	/// </summary>
 	public enum TmObjectType
 	{
