@@ -9,7 +9,7 @@ namespace QUANOVAN.Soldario.Util {
         /// WriteLineCore holds it while it reads and updates the counters and the last message.
         /// </summary>
         static readonly object LockThis = 0;
-        static int _num;
+        static int _lineNumber;
         static string _lastMessage = null;
         static uint _repeatCount = 0;
 
@@ -60,16 +60,16 @@ namespace QUANOVAN.Soldario.Util {
                     }
                 }
 
-                _num++;
+                _lineNumber++;
 
                 // Before the next printed line, the repeated message is shown once more with its
                 // repeat count, and it takes the same number as the new line.
                 if (_repeatCount != 0) {
-                    Console.WriteLine($"{_num.ToString("00000")} : {timeMessage}{_lastMessage} || {_repeatCount}");
+                    Console.WriteLine($"{_lineNumber.ToString("00000")} : {timeMessage}{_lastMessage} || {_repeatCount}");
                     _repeatCount = 0;
                 }
 
-                Console.WriteLine($"{_num.ToString("00000")} : {timeMessage}{message}");
+                Console.WriteLine($"{_lineNumber.ToString("00000")} : {timeMessage}{message}");
                 _lastMessage = message;
             }
         }

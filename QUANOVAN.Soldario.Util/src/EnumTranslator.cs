@@ -78,8 +78,8 @@ namespace QUANOVAN.Soldario.Util {
         /// <param name="func">Callback to return array of enumeration values in defined order.</param>
         public void RegisterOrder(Type enumType, Func<Enum[]> func) {
             // Only the first order callback per type is kept.
-            if (!_dict2.ContainsKey(enumType)) {
-                _dict2.Add(enumType, func);
+            if (!_orderGetters.ContainsKey(enumType)) {
+                _orderGetters.Add(enumType, func);
             }
         }
 
@@ -95,7 +95,7 @@ namespace QUANOVAN.Soldario.Util {
         /// The callback runs on every call, so it may return a fresh array each time.
         /// </summary>
         public Array GetOrderedValues(Type enumType) {
-            if (_dict2.TryGetValue(enumType, out Func<Enum[]> func)) {
+            if (_orderGetters.TryGetValue(enumType, out Func<Enum[]> func)) {
                 return func();
             }
 
@@ -121,7 +121,7 @@ namespace QUANOVAN.Soldario.Util {
         }
 
         readonly Dictionary<Type, Dictionary<Enum, string>> _types = new Dictionary<Type, Dictionary<Enum, string>>();
-        readonly Dictionary<Type, Func<Enum[]>> _dict2 = new Dictionary<Type, Func<Enum[]>>();
+        readonly Dictionary<Type, Func<Enum[]>> _orderGetters = new Dictionary<Type, Func<Enum[]>>();
 
         static EnumTranslator msInstance = null;
     }

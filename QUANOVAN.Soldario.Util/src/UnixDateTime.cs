@@ -25,8 +25,7 @@ namespace QUANOVAN.Soldario.Util {
             // Divides 100-ns ticks down to whole seconds, truncating toward zero.
             toTicks /= 10000000;
             // Dates before 1970 or after early 2106 wrap around on this unchecked cast.
-            UnixDateTime retDateTime = new UnixDateTime((uint) toTicks);
-            return retDateTime;
+            return new UnixDateTime((uint) toTicks);
         }
         /// <summary>
         ///    Конвертер UnixTime в DateTime

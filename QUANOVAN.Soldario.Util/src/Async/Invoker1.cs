@@ -47,11 +47,11 @@ namespace QUANOVAN.Soldario.Util.Async
             _inAction = true;
             try
             {
-                var ta = GetTargetMethod();
+                var targetMethod = GetTargetMethod();
                 var cancel = false;
                 if (!_async)
                 {
-                    ta(data, ref cancel);
+                    targetMethod(data, ref cancel);
                     if (!cancel)
                     {
                         _success = true;
@@ -66,7 +66,7 @@ namespace QUANOVAN.Soldario.Util.Async
                 }
                 else
                 {
-                    ta.BeginInvoke(data, ref cancel, AsyncCallbackMethod, data);
+                    targetMethod.BeginInvoke(data, ref cancel, AsyncCallbackMethod, data);
                 }
             }
             catch
@@ -100,9 +100,9 @@ namespace QUANOVAN.Soldario.Util.Async
             var data = default(TData);
             try
             {
-                var sr = (AsyncResult)ar;
+                var asyncResult = (AsyncResult)ar;
                 data = ar.AsyncState == null ? default(TData) : (TData)ar.AsyncState;
-                var d = (OperationAction<TData>)sr.AsyncDelegate;
+                var d = (OperationAction<TData>)asyncResult.AsyncDelegate;
                 var cancel = false;
                 // EndInvoke copies the ref cancel value back from the worker and rethrows anything
                 // the operation threw.

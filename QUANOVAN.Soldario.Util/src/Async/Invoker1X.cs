@@ -58,9 +58,9 @@ namespace QUANOVAN.Soldario.Util.Async
             var data = default(TData);
             try
             {
-                var sr = (AsyncResult)ar;
+                var asyncResult = (AsyncResult)ar;
                 data = ar.AsyncState == null ? default(TData) : (TData)ar.AsyncState;
-                ((Action<TData>)sr.AsyncDelegate).EndInvoke(ar);
+                ((Action<TData>)asyncResult.AsyncDelegate).EndInvoke(ar);
                 if (_successCallback != null)
                 {
                     _successCallback(data);
