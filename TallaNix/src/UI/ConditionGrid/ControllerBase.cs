@@ -370,17 +370,17 @@ namespace TallaNix.UI.ConditionGrid
 				lke.Columns.Add(new LookUpColumnInfo("Value"));
 				gridControl.RepositoryItems.Add(lke);
 
-				var colUseageType = gridView.Columns.AddVisible("UsageType");
-				colUseageType.OptionsColumn.ReadOnly = false;
-				colUseageType.Name = "UsageType";
-				colUseageType.Caption = "Свойства";
-				colUseageType.Width = 130;
-				colUseageType.MaxWidth = 180;
-				colUseageType.AppearanceHeader.TextOptions.HAlignment = HorzAlignment.Center;
-				colUseageType.AppearanceCell.TextOptions.HAlignment = HorzAlignment.Center;
-				colUseageType.ColumnEdit = lke;
-				var helperUseageType = new PropDescrGridColumnHelper(this, colUseageType, typeof(Condition), "UsageType");
-				colUseageType.Tag = helperUseageType;
+				var colUsageType = gridView.Columns.AddVisible("UsageType");
+				colUsageType.OptionsColumn.ReadOnly = false;
+				colUsageType.Name = "UsageType";
+				colUsageType.Caption = "Свойства";
+				colUsageType.Width = 130;
+				colUsageType.MaxWidth = 180;
+				colUsageType.AppearanceHeader.TextOptions.HAlignment = HorzAlignment.Center;
+				colUsageType.AppearanceCell.TextOptions.HAlignment = HorzAlignment.Center;
+				colUsageType.ColumnEdit = lke;
+				var helperUsageType = new PropDescrGridColumnHelper(this, colUsageType, typeof(Condition), "UsageType");
+				colUsageType.Tag = helperUsageType;
 			}
 		}
 
@@ -394,10 +394,10 @@ namespace TallaNix.UI.ConditionGrid
 			var row = gridView1.GetRow(e.RowHandle) as Condition;
 			if (row == null)
 				return;
-			var fieldName = e.Column.Name;
+			var columnName = e.Column.Name;
 			// The match is on column Name, not FieldName. The Name is set to "Value" in
 			// BuildColumns.
-			if (fieldName == "Value" && !row.UseTt())
+			if (columnName == "Value" && !row.UseTt())
 				e.RepositoryItem = _emptyEditor;
 		}
 
@@ -410,7 +410,6 @@ namespace TallaNix.UI.ConditionGrid
 			if (e.Button != System.Windows.Forms.MouseButtons.Right)
 				return;
 
-			var gridControl = _view.gridControl;
 			var gridView = _view.gridView1;
 
 			var hi = gridView.CalcHitInfo(new Point(e.X, e.Y));
@@ -428,8 +427,8 @@ namespace TallaNix.UI.ConditionGrid
 				gridView.BeginSelection();
 				try
 				{
-					foreach (var rowWereSelecteHandle in gridView.GetSelectedRows())
-						gridView.SelectRow(rowWereSelecteHandle);
+					foreach (var selectedHandle in gridView.GetSelectedRows())
+						gridView.SelectRow(selectedHandle);
 				}
 				finally
 				{
@@ -459,7 +458,6 @@ namespace TallaNix.UI.ConditionGrid
 
 		private GridViewMenu CreateMenu(GridHitInfo hi, Condition item, int selectedRowsCount)
 		{
-			var gridControl = _view.gridControl;
 			var gridView = _view.gridView1;
 
 			var rowHandle = hi.RowHandle;
@@ -496,17 +494,17 @@ namespace TallaNix.UI.ConditionGrid
 					                 		// stops at the first null.
 					                 		var rowsToDelete = new Condition[selectedRows.Length];
 					                 		int j = 0;
-					                 		foreach (var item1 in selectedRows.Where(xrowHandle => xrowHandle >= 0).Select(xrowHandle => gridView.GetRow(xrowHandle)).OfType<Condition>())
-					                 			rowsToDelete[j++] = item1;
+					                 		foreach (var selectedCondition in selectedRows.Where(xrowHandle => xrowHandle >= 0).Select(xrowHandle => gridView.GetRow(xrowHandle)).OfType<Condition>())
+					                 			rowsToDelete[j++] = selectedCondition;
 
-					                 		foreach (var timeScale in rowsToDelete)
+					                 		foreach (var selectedCondition in rowsToDelete)
 					                 		{
-					                 			if (timeScale == null)
+					                 			if (selectedCondition == null)
 					                 				break;
 					                 			// Every row is removed before the bindings are reset
 					                 			// once, so the selected handles are read from a list
 					                 			// that has not changed yet.
-					                 			ConditionsHost.RemoveCondition(timeScale, true);
+					                 			ConditionsHost.RemoveCondition(selectedCondition, true);
 					                 		}
 					                 		_view.itemsBindingSource.ResetBindings(false);
 					                 	};

@@ -68,7 +68,6 @@ namespace TallaNix.UI.DirectiveGrid
         {
             _view.Initialize();
 
-            var _ = _view.gridControl;
             var gridView = _view.gridView1;
 
             gridView.OptionsBehavior.AllowAddRows = DefaultBoolean.True;
@@ -202,10 +201,10 @@ namespace TallaNix.UI.DirectiveGrid
             }
             set
             {
-                var directive0 = _view.itemsBindingSource.Current as Directive; // Текущий (старый) объект
+                var oldItem = _view.itemsBindingSource.Current as Directive; // Текущий (старый) объект
                 // Assigning the object that is already current does nothing, so no CurrentChanged
                 // is raised and no lagged notification is queued.
-                if (ReferenceEquals(value, directive0)) return; // Не дёргаем лишний раз установку
+                if (ReferenceEquals(value, oldItem)) return; // Не дёргаем лишний раз установку
                 // Null is ignored rather than clearing the selection; a reset has to go through
                 // ResetCurrentItem.
                 if (value == null) return;
@@ -297,15 +296,15 @@ namespace TallaNix.UI.DirectiveGrid
 
             // Редактор для типа директивы. Создаётся мгновенно.
    
-            var e = EnumTranslator.Instance.CreateList<DirectiveType>();
+            var directiveTypes = EnumTranslator.Instance.CreateList<DirectiveType>();
             var lookUpRip = new RepositoryItemLookUpEdit
                                 {
-                                    DataSource = e,
+                                    DataSource = directiveTypes,
                                     ValueMember = "Key",
                                     DisplayMember = "Value",
                                     ShowHeader = false,
                                     PopupFormMinSize = new System.Drawing.Size(50, 50),
-                                    DropDownRows = e.Count,
+                                    DropDownRows = directiveTypes.Count,
                                 };
                                 
                              // Only the Value column remains in the popup, so the Key is never
@@ -388,7 +387,6 @@ namespace TallaNix.UI.DirectiveGrid
         {
             if (e.Button != MouseButtons.Right) return;
 
-            var gridControl = _view.gridControl;
             var gridView = _view.gridView1;
 
             GridHitInfo hitInfo = gridView.CalcHitInfo(new System.Drawing.Point(e.X, e.Y));
@@ -406,9 +404,9 @@ namespace TallaNix.UI.DirectiveGrid
                 gridView.BeginSelection();
                 try
                 {
-                    foreach (var idx in gridView.GetSelectedRows())
+                    foreach (var selectedHandle in gridView.GetSelectedRows())
                     {
-                        gridView.SelectRow(idx);
+                        gridView.SelectRow(selectedHandle);
                     }
                 }
                 finally
@@ -437,7 +435,6 @@ namespace TallaNix.UI.DirectiveGrid
 
         private GridViewMenu CreateMenu(GridHitInfo hi, Directive item, int selectedRowsCount)
         {
-            var _ = _view.gridControl;
             var gridView = _view.gridView1;
 
             int rowHandle = hi.RowHandle;
@@ -478,16 +475,16 @@ namespace TallaNix.UI.DirectiveGrid
                             // Negative handles, such as the new-item row or group rows, are
                             // skipped, so the array can be shorter than idxs and its tail stays
                             // null.
-                            foreach (var item1 in (from xrowHandle in idxs where xrowHandle >= 0 select gridView.GetRow(xrowHandle)).OfType<Directive>())
+                            foreach (var selectedDirective in (from xrowHandle in idxs where xrowHandle >= 0 select gridView.GetRow(xrowHandle)).OfType<Directive>())
                             {
-                                items[cnt++] = item1;
+                                items[cnt++] = selectedDirective;
                             }
 
-                            foreach (Directive xitem in items)
+                            foreach (Directive selectedDirective in items)
                             {
                                 // The first null marks the end of the filled part of the array.
-                                if (xitem == null) break;
-                                Script.RemoveDirective(xitem, true);
+                                if (selectedDirective == null) break;
+                                Script.RemoveDirective(selectedDirective, true);
                             }
                             // Signal to rebind
                             _view.itemsBindingSource.ResetBindings(false);

@@ -218,7 +218,7 @@ namespace TallaNix.UI.SchemaGrid
 		{
 			// BeginInvoke queues the action on the main form's UI thread and returns without
 			// waiting, so handlers run after the current event finishes.
-			_infr.MainForm.BeginInvoke((Delegate)action);
+			_infr.MainForm.BeginInvoke(action);
 		}
 
 		#endregion
@@ -331,19 +331,19 @@ namespace TallaNix.UI.SchemaGrid
 			bandTagidpresentation.Width = 80;
 			bandTagidpresentation.Columns.Add(tagidpresentationgc);
 
-            BandedGridColumn observablegc12 = gridView.Columns.AddField("ObjectName");
-            observablegc12.Visible = true;
+            BandedGridColumn objectNamegc = gridView.Columns.AddField("ObjectName");
+            objectNamegc.Visible = true;
             // ObjectName is always read-only, regardless of enableEditors.
-            observablegc12.OptionsColumn.ReadOnly = true;
-            observablegc12.Name = "ObjectName";
-            observablegc12.Width = 150;
-            var observablecmh12 = new PropDescrGridColumnHelper(this, observablegc12, typeof(Schema), "ObjectName");
-            observablegc12.Tag = observablecmh12;
+            objectNamegc.OptionsColumn.ReadOnly = true;
+            objectNamegc.Name = "ObjectName";
+            objectNamegc.Width = 150;
+            var objectNamecmh = new PropDescrGridColumnHelper(this, objectNamegc, typeof(Schema), "ObjectName");
+            objectNamegc.Tag = objectNamecmh;
 
-            GridBand bandObservable12 = bandObservableGroup.Children.AddBand("Наименование");
-            bandObservable12.Width = 80;
-            bandObservable12.AppearanceHeader.TextOptions.HAlignment = DevExpress.Utils.HorzAlignment.Center;
-            bandObservable12.Columns.Add(observablegc12);
+            GridBand bandObjectName = bandObservableGroup.Children.AddBand("Наименование");
+            bandObjectName.Width = 80;
+            bandObjectName.AppearanceHeader.TextOptions.HAlignment = DevExpress.Utils.HorzAlignment.Center;
+            bandObjectName.Columns.Add(objectNamegc);
 			#endregion
 
 			#region Интервал стабилизации
@@ -403,26 +403,26 @@ namespace TallaNix.UI.SchemaGrid
 			bandImportGroup.Width = 100;
             // Each importance column gets its own list and lookup repository item rather than
             // sharing one.
-            var dataSourceObservable = EnumTranslator.Instance.CreateList<LogImportance>();
-            var repoObservable = new RepositoryItemLookUpEdit
+            var importancesForSuccess = EnumTranslator.Instance.CreateList<LogImportance>();
+            var importanceRepoForSuccess = new RepositoryItemLookUpEdit
             {
-                DataSource = dataSourceObservable,
+                DataSource = importancesForSuccess,
                 ValueMember = "Key",
                 DisplayMember = "Value",
                 ShowHeader = false,
                 PopupFormMinSize = new Size(50, 50),
-                DropDownRows = dataSourceObservable.Count
+                DropDownRows = importancesForSuccess.Count
             };
-            repoObservable.Columns.Clear();
-            repoObservable.Columns.Add(new LookUpColumnInfo("Value"));
-            gridControl.RepositoryItems.Add(repoObservable);
+            importanceRepoForSuccess.Columns.Clear();
+            importanceRepoForSuccess.Columns.Add(new LookUpColumnInfo("Value"));
+            gridControl.RepositoryItems.Add(importanceRepoForSuccess);
 			BandedGridColumn esagc = gridView.Columns.AddField("LogImportanceForSuccess");
 			esagc.Visible = true;
 			esagc.OptionsColumn.ReadOnly = !enableEditors;
             esagc.Name = "LogImportanceForSuccess";
             esagc.Width = 50;
             esagc.AppearanceCell.TextOptions.HAlignment = DevExpress.Utils.HorzAlignment.Center;
-            esagc.ColumnEdit = repoObservable; 
+            esagc.ColumnEdit = importanceRepoForSuccess; 
             var esacmh = new PropDescrGridColumnHelper(this, esagc, typeof(Schema), "LogImportanceForSuccess");
             esagc.Tag = esacmh;
 
@@ -431,26 +431,26 @@ namespace TallaNix.UI.SchemaGrid
             bandesa.Width = 50;
 			bandesa.Columns.Add(esagc);
 
-            var dataSourceObservable2 = EnumTranslator.Instance.CreateList<LogImportance>();
-            var repoObservable2 = new RepositoryItemLookUpEdit
+            var importancesForError = EnumTranslator.Instance.CreateList<LogImportance>();
+            var importanceRepoForError = new RepositoryItemLookUpEdit
             {
-                DataSource = dataSourceObservable2,
+                DataSource = importancesForError,
                 ValueMember = "Key",
                 DisplayMember = "Value",
                 ShowHeader = false,
                 PopupFormMinSize = new Size(50, 50),
-                DropDownRows = dataSourceObservable2.Count
+                DropDownRows = importancesForError.Count
             };
-            repoObservable2.Columns.Clear();
-            repoObservable2.Columns.Add(new LookUpColumnInfo("Value"));
-            gridControl.RepositoryItems.Add(repoObservable2);
+            importanceRepoForError.Columns.Clear();
+            importanceRepoForError.Columns.Add(new LookUpColumnInfo("Value"));
+            gridControl.RepositoryItems.Add(importanceRepoForError);
             BandedGridColumn esfgc = gridView.Columns.AddField("LogImportanceForError");
 			esfgc.Visible = true;
 			esfgc.OptionsColumn.ReadOnly = !enableEditors;
             esfgc.Name = "LogImportanceForError";
             esfgc.Width = 50;
             esfgc.AppearanceCell.TextOptions.HAlignment = DevExpress.Utils.HorzAlignment.Center;
-            esfgc.ColumnEdit = repoObservable2; 
+            esfgc.ColumnEdit = importanceRepoForError; 
             var esfcmh = new PropDescrGridColumnHelper(this, esfgc, typeof(Schema), "LogImportanceForError");
             esfgc.Tag = esfcmh;
 
@@ -470,7 +470,6 @@ namespace TallaNix.UI.SchemaGrid
 			if (e.Button != System.Windows.Forms.MouseButtons.Right)
 				return;
 			
-			var gridControl = _view.gridControl;
 			var gridView = _view.bandedGridView1;
 			var hi = gridView.CalcHitInfo(new Point(e.X, e.Y));
 			if (!hi.InRow) 
@@ -486,8 +485,8 @@ namespace TallaNix.UI.SchemaGrid
 		        gridView.BeginSelection();
 		        try
 		        {
-		            foreach (var row in gridView.GetSelectedRows())
-			            gridView.SelectRow(row);
+		            foreach (var selectedHandle in gridView.GetSelectedRows())
+			            gridView.SelectRow(selectedHandle);
                 }
 		        finally
 		        {
@@ -516,7 +515,6 @@ namespace TallaNix.UI.SchemaGrid
 
 		private GridViewMenu CreateMenu(GridHitInfo hi, Schema item, Int32 selectedRowsCount)
 		{
-			var gridControl = _view.gridControl;
 			var gridView = _view.bandedGridView1;
 			int rowHandle = hi.RowHandle;
 			var column = hi.Column;
@@ -550,9 +548,9 @@ namespace TallaNix.UI.SchemaGrid
                             int countToDel = 0;
                             // Only handles of 0 or more are data rows; negative handles such as
                             // group rows are filtered out before GetRow.
-                            foreach (var xitem in rowHandles.Where(xrowHandle => xrowHandle >= 0).Select(xrowHandle => gridView.GetRow(xrowHandle)).OfType<Schema>())
+                            foreach (var selectedSchema in rowHandles.Where(xrowHandle => xrowHandle >= 0).Select(xrowHandle => gridView.GetRow(xrowHandle)).OfType<Schema>())
                             {
-                                toDel[countToDel++] = xitem;
+                                toDel[countToDel++] = selectedSchema;
                             }
 
                             // The array is sized by all selected handles, but negative handles and

@@ -79,10 +79,10 @@ namespace TallaNix.UI.ScriptGrid
 
         public void CreateView()
         {
-            View vw = new View();
-            SetView(vw);
+            View view = new View();
+            SetView(view);
 
-            vw.SetController(this);
+            view.SetController(this);
         }
 
         private void SetView(View view)
@@ -98,7 +98,6 @@ namespace TallaNix.UI.ScriptGrid
         {
             _view.Initialize();
 
-            var gridControl = _view.gridControl;
             GridView gridView = _view.gridView1;
 
             gridView.OptionsBehavior.AllowAddRows = DevExpress.Utils.DefaultBoolean.False;
@@ -318,7 +317,6 @@ namespace TallaNix.UI.ScriptGrid
 
         private void BuildColumns()
         {
-            var gridControl = _view.gridControl;
             GridView gridView = _view.gridView1;
 
             // Clearing first means calling BuildColumns again does not duplicate the column.
@@ -353,7 +351,6 @@ namespace TallaNix.UI.ScriptGrid
             if (e.Button != MouseButtons.Right)
                 return;
 
-            GridControl gridControl = _view.gridControl;
             GridView gridView = _view.gridView1;
 
             // А вот здесь мы можем подсунуть для колонки особое меню
@@ -413,7 +410,6 @@ namespace TallaNix.UI.ScriptGrid
         // Создать меню для конкретной строки grid в конкретной колонке
         private GridViewMenu CreateMenu(GridHitInfo hi, Script item, int selectedRowsCount)
         {
-            GridControl gridControl = _view.gridControl;
             GridView gridView = _view.gridView1;
 
             int rowHandle = hi.RowHandle;

@@ -222,10 +222,10 @@ namespace TallaNix.UI.Services
                                 int[] selectedRows = this.View.GetSelectedRows();
                                 for (int i = 0; i < selectedRows.Length; i++)
                                 {
-                                    int rowHandle1 = selectedRows[i];
-                                    if (rowHandle1 < 0)
+                                    int rowHandle = selectedRows[i];
+                                    if (rowHandle < 0)
                                         continue;
-                                    var elemItem = this.View.GetRow(rowHandle1);
+                                    var elemItem = this.View.GetRow(rowHandle);
                                     if (elemItem == null)
                                         continue;
                                     var innerItem = this._columnHelper.GetInnerItem(elemItem);
@@ -246,10 +246,10 @@ namespace TallaNix.UI.Services
                                 int[] selectedRows = this.View.GetSelectedRows();
                                 for (int i = 0; i < selectedRows.Length; i++)
                                 {
-                                    int j = selectedRows[i];
-                                    if (j < 0)
+                                    int rowHandle = selectedRows[i];
+                                    if (rowHandle < 0)
                                         continue;
-                                    var elemItem = this.View.GetRow(j);
+                                    var elemItem = this.View.GetRow(rowHandle);
                                     if (elemItem == null)
                                         continue;
                                     var innerItem = this._columnHelper.GetInnerItem(elemItem);
@@ -268,10 +268,10 @@ namespace TallaNix.UI.Services
                                 int[] selectedRows = this.View.GetSelectedRows();
                                 if (selectedRows.Length < 2)
                                     return;
-                                var rowHandle1 = selectedRows[0];
-                                if (rowHandle1 < 0)
+                                var firstRowHandle = selectedRows[0];
+                                if (firstRowHandle < 0)
                                     return;
-                                var elem0 = this.View.GetRow(rowHandle1);
+                                var elem0 = this.View.GetRow(firstRowHandle);
                                 if (elem0 == null)
                                     return;
                                 var innerItem0 = this._columnHelper.GetInnerItem(elem0);
@@ -296,10 +296,10 @@ namespace TallaNix.UI.Services
                                     // still uses up a number: from 7 over three rows, the next two
                                     // get 8 and 9 even if the 8 row is skipped.
                                     increment++;
-                                    int j = selectedRows[i];
-                                    if (j < 0)
+                                    int rowHandle = selectedRows[i];
+                                    if (rowHandle < 0)
                                         continue;
-                                    var elemItem = this.View.GetRow(j);
+                                    var elemItem = this.View.GetRow(rowHandle);
                                     if (elemItem == null)
                                         continue;
                                     var innerItem = this._columnHelper.GetInnerItem(elemItem);
