@@ -124,7 +124,7 @@ namespace TallaNix {
         internal void SetModified() {
             if (InModelLoading) return;
             IsModified = true;
-            _mainForm.UpdateTools001();
+            _mainForm.UpdateTools();
         }
 
         /// <summary>
@@ -227,11 +227,11 @@ namespace TallaNix {
 
         public void LoadFromServer() {
             TmsConnection connection;
-            bool serverRunning;
-            if (!ServerOperationForm.Download(out connection, out serverRunning)) return;
-            // A running server leaves filePath null, which gives an empty model with only the
-            // connection kept. Otherwise the exchange file is read.
-            string filePath = serverRunning ? null : ExchangeFilePath;
+            bool isEmpty;
+            if (!ServerOperationForm.Download(out connection, out isEmpty)) return;
+            // A download that fetched no file leaves filePath null, which gives an empty model
+            // with only the connection kept. Otherwise the exchange file is read.
+            string filePath = isEmpty ? null : ExchangeFilePath;
             LoadFromCore(connection, filePath);
         }
 
@@ -299,7 +299,7 @@ namespace TallaNix {
                 }
             } finally {
                 InModelLoading = false;
-                _mainForm.UpdateTools001();
+                _mainForm.UpdateTools();
                 OnRefreshViews();
             }
         }
@@ -362,9 +362,9 @@ namespace TallaNix {
 
         internal UI.DirectiveGrid.Controller EnsureScriptDirectiveGridController() {
             if (ScriptDirectiveGridController == null) {
-                var condGridController = ScriptDirectiveGridController = new UI.DirectiveGrid.Controller();
-                condGridController.CreateView();
-                condGridController.Initialize();
+                var directiveGridController = ScriptDirectiveGridController = new UI.DirectiveGrid.Controller();
+                directiveGridController.CreateView();
+                directiveGridController.Initialize();
             }
             return ScriptDirectiveGridController;
         }

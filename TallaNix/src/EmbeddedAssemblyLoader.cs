@@ -41,8 +41,6 @@ namespace TallaNix {
         public void Initialize(bool forceUpgrade) {
             var upgradeDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"ru");
 
-            bool isUpgrade = forceUpgrade;
-
             var properties = typeof(TallaNix.Properties.Resources).GetProperties(BindingFlags.NonPublic | BindingFlags.Static);
             var dllProps = new List<PropertyInfo>();
             var updProps = new List<PropertyInfo>();
@@ -53,7 +51,7 @@ namespace TallaNix {
                 if (prop.PropertyType != typeof(byte[])) continue;
                 if (!prop.Name.EndsWith("_dll")) continue;
                 dllProps.Add(prop);
-                if (isUpgrade) {
+                if (forceUpgrade) {
                     if (prop.Name.EndsWith("_resources_dll")) updProps.Add(prop);
                 }
             }
@@ -67,7 +65,7 @@ namespace TallaNix {
                     _propertyDict.Add(propInfo.Name.ToLower(), propInfo);
                 }
             }
-            if (isUpgrade) {    //  Обновление внешних dll для "ru" директории
+            if (forceUpgrade) {    //  Обновление внешних dll для "ru" директории
                 Console.WriteLine("Upgrade dir: {0}", upgradeDir);
                 AppInfrastructure.CreateDirectory(upgradeDir);
                 foreach (var propInfo in updProps) {

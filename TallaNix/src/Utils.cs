@@ -205,7 +205,7 @@ namespace TallaNix
 			}
 		}
 
-		public static string XmlNameTo(string xmlName)
+		public static string FromXmlName(string xmlName)
 		{
 			// Reverses ToXmlName: ".24" becomes "$". Any literal ".24" in a name is also turned
 			// into "$".

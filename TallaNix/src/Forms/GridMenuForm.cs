@@ -87,14 +87,11 @@ namespace TallaNix.Forms {
 				_valueType = Nullable.GetUnderlyingType( _valueType ) ?? _valueType;
 			}
 
-			var teProps = this.firstTextEdit.Properties;
 			firstTextEdit.EditValue = value;
 
-			var ste = stepSpinEdit;
-			var steProps = ste.Properties;
-			steProps.Mask.MaskType = MaskType.Numeric;
-			steProps.IsFloatValue = true;
-			ste.EditValue = _step;
+			stepSpinEdit.Properties.Mask.MaskType = MaskType.Numeric;
+			stepSpinEdit.Properties.IsFloatValue = true;
+			stepSpinEdit.EditValue = _step;
 
 			this.firstTextEdit.Select();
 			this.ShowDialog();
@@ -111,12 +108,12 @@ namespace TallaNix.Forms {
 		private void toListButton_Click( object sender, EventArgs e ) {
 			_step = 1m;
 			var firstValue = this.firstTextEdit.EditValue;
-			decimal prePart;
+			decimal startNum;
 			string incrementPrefix;
 			string incrementPostfix;
 			// If no numeric part can be found in the sample, nothing is written and the dialog
 			// stays open.
-			if ( !Utils.TryGetIncrementFormat( firstValue, out prePart, out incrementPrefix, out incrementPostfix ) ) {
+			if ( !Utils.TryGetIncrementFormat( firstValue, out startNum, out incrementPrefix, out incrementPostfix ) ) {
 				DevExpress.XtraEditors.XtraMessageBox.Show( this, "Образцовое значение?" );
 				return;
 			}
@@ -127,7 +124,7 @@ namespace TallaNix.Forms {
 
 				// Counting starts from the numeric part taken out of the sample. With prefix "A",
 				// number 7 and postfix "x", the next rows get "A8x", "A9x" and so on.
-				decimal continuePart = prePart;
+				decimal continuePart = startNum;
 				for ( var i = 1 ; i < _sortedCells.Length ; i++ ) {
 					continuePart += _step;
 

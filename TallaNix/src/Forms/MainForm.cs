@@ -76,10 +76,10 @@ namespace TallaNix.Forms
 			_infr.ScriptGridController.WriteUi();
 			_infr.ScriptConditionGridController.WriteUi();
 			_infr.ScriptDirectiveGridController.WriteUi();
-			UpdateTools001();
+			UpdateTools();
 		}
 
-		public void UpdateTools001()
+		public void UpdateTools()
 		{
 			var hasModel = _infr.ServerModel != null;
 			saveAsItem.Enabled = hasModel;
